@@ -279,7 +279,7 @@ namespace CX300Phone
 
             // While registered, any digits being dialled take priority over the registered id on
             // line 2.
-            if (state.State == State.Registered || state.State == State.Registering)
+            if (state.State == State.Idle || state.State == State.Registering)
             {
                 if (DialString == string.Empty)
                 {
@@ -556,7 +556,7 @@ namespace CX300Phone
             if ((buffer[1] & 0x20) != 0)
             {
                 Logger.Log("Key:BACKSPACE");
-                host.Key(KeyType.KT_BACKSPACE);
+                host.Key(KeyType.KEY_BACKSPACE);
             }
         }
 

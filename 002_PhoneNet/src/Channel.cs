@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using LocalizationLanguage;
+using static Phone.Net.LocalizationLanguage;
 
 namespace Phone.Net
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Xml;
 using System.IO;
-using Phone.Net.Library;
+using static Phone.Net.Library;
 using System.Collections.ObjectModel;
 
 namespace Phone.Net

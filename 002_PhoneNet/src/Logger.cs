@@ -1,4 +1,4 @@
-using Library;
+using static Phone.Net.Library;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -5,7 +5,7 @@ using System.Net;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml;
-using Phone.Net.Logger;
+using static Phone.Net.Logger;
 using System.IO;
 
 namespace RemoteAccess

@@ -1,6 +1,6 @@
 using System;
 using Phone.Net;
-using Phone.Net.Logger;
+using static Phone.Net.Logger;
 using System.Xml;
 
 namespace RemoteAccess

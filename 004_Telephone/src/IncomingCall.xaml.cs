@@ -7,8 +7,8 @@ using System.Windows.Controls;
 using UsbPhoneInterface;
 
 using Phone.Net;
-using Phone.Net.Library;
-using Phone.Net.LocalizationLanguage;
+using static Phone.Net.Library;
+using static Phone.Net.LocalizationLanguage;
 
 namespace Telephone
 {
@@ -227,7 +227,7 @@ namespace Telephone
             {
                 Session call = sender as Session;
                 // Окно закрывается, когда звонок перешёл в состояние idle
-                if (call != null && call.Status == SP_SessionStatus.SSTAT_IDLE)
+                if (call != null && call.Status == SP_SessionStatus.SP_SS_TERMINATED)
                     this.Dispatcher.BeginInvoke(new Procedure(OnClose));
             }
         }

@@ -1,6 +1,6 @@
 using System.Windows;
 using Phone.Net;
-using Phone.Net.LocalizationLanguage;
+using static Phone.Net.LocalizationLanguage;
 
 namespace Telephone
 {

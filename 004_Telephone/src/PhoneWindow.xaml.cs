@@ -13,7 +13,7 @@ using UsbPhoneInterface;
 using System.ComponentModel;
 using System.Windows.Media.Animation;
 using Phone.Net;
-using Phone.Net.Library;
+using static Phone.Net.Library;
 using RemoteAccess;
 using System.Windows.Documents;
 using System.Collections.ObjectModel;
@@ -650,13 +650,13 @@ namespace Telephone
                     // This is a registration watchdog. If no successful registration arrives
                     // within 8 s of registrationStartTime, the status is reset to default and an
                     // error is shown. Clearing the start time makes it fire only once per attempt.
-                    if (phoneCore.ProfileStatus != SP_ProfileStatus.PS_Ok && phoneCore.registrationStartTime != System.DateTime.MinValue)
+                    if (phoneCore.ProfileStatus != SP_ProfileStatus.SP_PS_REGISTERED && phoneCore.registrationStartTime != System.DateTime.MinValue)
                     {
                         TimeSpan ts = timeUTC - phoneCore.registrationStartTime;
                         if (ts.TotalSeconds >= 8)
                         {
                             phoneCore.registrationStartTime = DateTime.MinValue;
-                            phoneCore.ProfileStatus = SP_ProfileStatus.PS_Default;
+                            phoneCore.ProfileStatus = SP_ProfileStatus.SP_PS_DISABLED;
                             VoipStatus(phoneCore.ProfileStatus);
                             phoneCore_EventAccessDeniedToSwith(LocalizationLanguage.L.MessageHeader_Error+": "+ LocalizationLanguage.L.mes_serverNotAnswer);
                             Logger.Log.Error("registration sip error: server not answered");
@@ -1947,7 +1947,7 @@ namespace Telephone
                     {
                         try
                         {
-                            tubeState.State = UsbPhoneInterface.State.Invite;
+                            tubeState.State = UsbPhoneInterface.State.Dialing;
                             tubeState.RemoteName = DisplayName;
                             tubeState.RemoteId = Number;
                             tubeState.RegisteredId = configManager.Config.SipID;
@@ -2378,7 +2378,7 @@ namespace Telephone
 
         private void InvokePhoneCore_OnMediaChange(SP_MediaSourceType media, bool value)
         {
-            if (media == SP_MediaSourceType.SP_MEDIA_MIC)
+            if (media == SP_MediaSourceType.SP_MST_MICROPHONE)
             {
                 if (usbPhone != null)
                 {
@@ -2396,7 +2396,7 @@ namespace Telephone
                     buttonMicMute.BackImageSource = ImageButton.ChangeImage("Image/microphone_red.png");
                 }
             }
-            if (media == SP_MediaSourceType.SP_MEDIA_OUT)
+            if (media == SP_MediaSourceType.SP_MST_SPEAKERS)
             {
                 if (usbPhone != null)
                 {
@@ -2513,18 +2513,18 @@ namespace Telephone
                 try
                 {
                     tubeState.CallTime = TimeSpan.Zero;
-                    if (session.Status == SP_SessionStatus.SSN_RINGING)
+                    if (session.Status == SP_SessionStatus.SP_SS_RINGING)
                     {
                         tubeState.State = UsbPhoneInterface.State.Ringing;
                         usbPhone.OnRinging(session.DisplayName, session.Number);
                     }
-                    if (session.Status == SP_SessionStatus.ACTIVE)
+                    if (session.Status == SP_SessionStatus.SP_SS_ANSWERED)
                     {
-                        tubeState.State = UsbPhoneInterface.State.Active;
+                        tubeState.State = UsbPhoneInterface.State.Connected;
                         tubeState.CallTime = DateTime.UtcNow - session.TimeStartUTC;
                         usbPhone.OnCallStarted(session.DisplayName, session.Number);
                     }
-                    if (session.Status == SP_SessionStatus.FINISHED)
+                    if (session.Status == SP_SessionStatus.SP_SS_TERMINATED)
                     {
                         tubeState.CallTime = DateTime.UtcNow - session.TimeStartUTC;
                         tubeState.State = UsbPhoneInterface.State.Idle;
@@ -2539,7 +2539,7 @@ namespace Telephone
                     tubeState.RegisteredId = configManager.Config.SipID;
                     // On FINISHED only OnCallEnded is sent. The state refresh is left to the
                     // timer.
-                    if (session.Status != SP_SessionStatus.FINISHED)
+                    if (session.Status != SP_SessionStatus.SP_SS_TERMINATED)
                     {
                         usbPhone.OnTimer(tubeState);
                     }
@@ -2613,14 +2613,14 @@ namespace Telephone
                 {
                     // The handset shows Idle with the registered ID only while registered. Every
                     // other status shows OutOfService with an empty ID.
-                    if (ProfileStatus == SP_ProfileStatus.PS_Ok)
+                    if (ProfileStatus == SP_ProfileStatus.SP_PS_REGISTERED)
                     {
                         tubeState.State = UsbPhoneInterface.State.Idle;
                         tubeState.RegisteredId = configManager.Config.SipID;
                     }
                     else
                     {
-                        tubeState.State = UsbPhoneInterface.State.OutOfService;
+                        tubeState.State = UsbPhoneInterface.State.Offline;
                         tubeState.RegisteredId = string.Empty;
                     }
                     tubeState.RemoteName = string.Empty;
@@ -2638,7 +2638,7 @@ namespace Telephone
 
             // Success hides the connection panel at once. Any other status stamps fpsTime, so
             // DoWorkTimer hides the panel 10 s later.
-            if (ProfileStatus == SP_ProfileStatus.PS_Ok)
+            if (ProfileStatus == SP_ProfileStatus.SP_PS_REGISTERED)
             {
                 panelConnectProgress.Visibility = Visibility.Collapsed;
             }
@@ -2664,27 +2664,27 @@ namespace Telephone
 
         private void VoipStatus(SP_ProfileStatus ProfileStatus)
         {
-            if (ProfileStatus == SP_ProfileStatus.PS_Default)
+            if (ProfileStatus == SP_ProfileStatus.SP_PS_DISABLED)
             {
                 buttonVoipReg.ToolTip = LocalizationLanguage.L.labelStatusReg_Disable;
                 buttonVoipReg.BackImageSource = ImageButton.ChangeImage("Image/indicatorT_offline.png");
             }
-            if (ProfileStatus == SP_ProfileStatus.PS_Connecting)
+            if (ProfileStatus == SP_ProfileStatus.SP_PS_REGISTERING)
             {
                 buttonVoipReg.ToolTip = LocalizationLanguage.L.labelStatusReg_REGISTERING;
                 buttonVoipReg.BackImageSource = ImageButton.ChangeImage("Image/indicatorT_connect.png");
             }
-            if (ProfileStatus == SP_ProfileStatus.PS_NotOk)
+            if (ProfileStatus == SP_ProfileStatus.SP_PS_UNREGISTERED)
             {
                 buttonVoipReg.ToolTip = LocalizationLanguage.L.labelStatusReg_UNREGISTERED;
                 buttonVoipReg.BackImageSource = ImageButton.ChangeImage("Image/indicatorT_offline.png");
             }
-            if (ProfileStatus == SP_ProfileStatus.PS_Disconnecting)
+            if (ProfileStatus == SP_ProfileStatus.SP_PS_UNREGISTERING)
             {
                 buttonVoipReg.ToolTip = LocalizationLanguage.L.labelStatusReg_UNREGISTERING;
                 buttonVoipReg.BackImageSource = ImageButton.ChangeImage("Image/indicatorT_connect.png");
             }
-            if (ProfileStatus == SP_ProfileStatus.PS_Ok)
+            if (ProfileStatus == SP_ProfileStatus.SP_PS_REGISTERED)
             {
                 buttonVoipReg.ToolTip = LocalizationLanguage.L.labelStatusReg_REGISTERED;
                 buttonVoipReg.BackImageSource = ImageButton.ChangeImage("Image/indicatorT_Online.png");
@@ -2747,7 +2747,7 @@ namespace Telephone
             {
                 try
                 {
-                    tubeState.State = UsbPhoneInterface.State.IncomingCall;
+                    tubeState.State = UsbPhoneInterface.State.Incoming;
                     tubeState.RemoteName = session.DisplayName;
                     tubeState.RemoteId = session.Number;
                     tubeState.RegisteredId = configManager.Config.SipID;
@@ -3025,7 +3025,7 @@ namespace Telephone
 
                     switch (format)
                     {
-                        case SP_PixelFormat.SP_PIXEL_FORMAT_BGR24:
+                        case SP_PixelFormat.SP_PF_BGR24:
                             {
                                 // Rows are packed with no padding. At width 640 and Bgr24 (24 bits
                                 // per pixel) the stride is (640 * 24 + 7) / 8 = 1920 bytes, and
@@ -3062,7 +3062,7 @@ namespace Telephone
                                 }
                             }
                             break;
-                        case SP_PixelFormat.SP_PIXEL_FORMAT_RGBA:
+                        case SP_PixelFormat.SP_PF_ARGB:
                             {
                                 // At width 640 and 32 bits per pixel the stride is (640 * 32 + 7)
                                 // / 8 = 2560 bytes per row.
@@ -3125,7 +3125,7 @@ namespace Telephone
 
                     switch (format)
                     {
-                        case SP_PixelFormat.SP_PIXEL_FORMAT_BGR24:
+                        case SP_PixelFormat.SP_PF_BGR24:
                             {
                                 int stride = (width * pf_bgr24.BitsPerPixel + 7) / 8;
 
@@ -3150,7 +3150,7 @@ namespace Telephone
                             }
 
                             break;
-                        case SP_PixelFormat.SP_PIXEL_FORMAT_RGBA:
+                        case SP_PixelFormat.SP_PF_ARGB:
                             {
                                 int stride = (width * pf_bgra32.BitsPerPixel + 7) / 8;
 
@@ -3284,7 +3284,7 @@ namespace Telephone
         {
             // Only Delete is handled: it removes the last character, and an empty number is left
             // as it is.
-            if (key == KeyType.Delete)
+            if (key == KeyType.KEY_BACKSPACE)
             {
                 int length = textBoxNumber.Text.Length;
                 if (length > 0)
@@ -3636,7 +3636,7 @@ namespace Telephone
             {
                 // DTMF is sent only while the session is ACTIVE. Digits typed during ringing or
                 // hold only change the text box.
-                if (phoneCore.ActiveSession.Status == SP_SessionStatus.ACTIVE)
+                if (phoneCore.ActiveSession.Status == SP_SessionStatus.SP_SS_ANSWERED)
                 {
                     phoneCore.ActiveSession.SendDTMF(character);
                 }
@@ -3685,7 +3685,7 @@ namespace Telephone
 
         private void butReg_Click(object sender, RoutedEventArgs e)
         {
-            if (phoneCore.ProfileStatus != SP_ProfileStatus.PS_Ok)
+            if (phoneCore.ProfileStatus != SP_ProfileStatus.SP_PS_REGISTERED)
             {
                 LoginSIP();
             }
@@ -3702,7 +3702,7 @@ namespace Telephone
         {
             if (e.LeftButton == MouseButtonState.Pressed)
             {
-                if (phoneCore.ProfileStatus != SP_ProfileStatus.PS_Ok)
+                if (phoneCore.ProfileStatus != SP_ProfileStatus.SP_PS_REGISTERED)
                 {
                     LoginSIP();
                 }
@@ -3961,7 +3961,7 @@ namespace Telephone
         {
             if (e.LeftButton == MouseButtonState.Pressed && e.ClickCount == 2)
             {
-                if (phoneCore.ProfileStatus != SP_ProfileStatus.PS_Ok)
+                if (phoneCore.ProfileStatus != SP_ProfileStatus.SP_PS_REGISTERED)
                 {
                     LoginSIP();
                 }
@@ -3975,7 +3975,7 @@ namespace Telephone
 
         private void buttonVoipReg_Click(object sender, RoutedEventArgs e)
         {
-            if (phoneCore.ProfileStatus != SP_ProfileStatus.PS_Ok)
+            if (phoneCore.ProfileStatus != SP_ProfileStatus.SP_PS_REGISTERED)
             {
                 LoginSIP();
             }
@@ -4173,52 +4173,52 @@ namespace Telephone
 
         private void buttonVideoResPlus_Click(object sender, RoutedEventArgs e)
         {
-            phoneCore.SendSmartCommand(Lexem.SMART_COMMAND_RES_PLUS);
+            phoneCore.SendSmartCommand(Lexem.video_plus);
         }
 
         private void buttonVideoResMinus_Click(object sender, RoutedEventArgs e)
         {
-            phoneCore.SendSmartCommand(Lexem.SMART_COMMAND_RES_MINUS);
+            phoneCore.SendSmartCommand(Lexem.video_minus);
         }
 
         private void buttonVideoFPSPlus_Click(object sender, RoutedEventArgs e)
         {
-            phoneCore.SendSmartCommand(Lexem.SMART_COMMAND_FPS_PLUS);
+            phoneCore.SendSmartCommand(Lexem.fps_plus);
         }
 
         private void buttonVideoFPSMinus_Click(object sender, RoutedEventArgs e)
         {
-            phoneCore.SendSmartCommand(Lexem.SMART_COMMAND_FPS_MINUS);
+            phoneCore.SendSmartCommand(Lexem.fps_minus);
         }
 
         private void buttonVideoBitratePlus_Click(object sender, RoutedEventArgs e)
         {
-            phoneCore.SendSmartCommand(Lexem.SMART_COMMAND_BITRATE_PLUS);
+            phoneCore.SendSmartCommand(Lexem.bitrate_plus);
         }
 
         private void buttonVideoBitrateMinus_Click(object sender, RoutedEventArgs e)
         {
-            phoneCore.SendSmartCommand(Lexem.SMART_COMMAND_BITRATE_MINUS);
+            phoneCore.SendSmartCommand(Lexem.bitrate_minus);
         }
 
         private void buttonVideoQualityPlus_Click(object sender, RoutedEventArgs e)
         {
-            phoneCore.SendSmartCommand(Lexem.SMART_COMMAND_QUALITY_PLUS);
+            phoneCore.SendSmartCommand(Lexem.videoQuality_plus);
         }
 
         private void buttonVideoQualityMinus_Click(object sender, RoutedEventArgs e)
         {
-            phoneCore.SendSmartCommand(Lexem.SMART_COMMAND_QUALITY_MINUS);
+            phoneCore.SendSmartCommand(Lexem.videoQuality_minus);
         }
 
         private void buttonAudioQualityPlus_Click(object sender, RoutedEventArgs e)
         {
-            phoneCore.SendSmartCommand(Lexem.SMART_COMMAND_AUDIO_QUALITY_PLUS);
+            phoneCore.SendSmartCommand(Lexem.soundRate_plus);
         }
 
         private void buttonAudioQualityMinus_Click(object sender, RoutedEventArgs e)
         {
-            phoneCore.SendSmartCommand(Lexem.SMART_COMMAND_RES_MINUS);
+            phoneCore.SendSmartCommand(Lexem.soundRate_minus);
         }
 
         private void comboBoxHDAudio_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -7,7 +7,7 @@ using System.Windows.Media.Imaging;
 using System.Windows.Interop;
 using System.Windows.Media.Effects;
 using System.Security.Cryptography;
-using Phone.Net.Logger;
+using static Phone.Net.Logger;
 using System.Windows.Forms;
 
 namespace Telephone

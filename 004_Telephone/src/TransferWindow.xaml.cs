@@ -5,7 +5,7 @@ using System.Windows.Input;
 using System.ComponentModel;
 using System.Windows.Threading;
 using Phone.Net;
-using Phone.Net.Library;
+using static Phone.Net.Library;
 
 namespace Telephone
 {
@@ -100,7 +100,7 @@ namespace Telephone
         {
             if (accept && session != null)
             {
-                if (session.FinishSendTDMF || session.Status == SP_SessionStatus.SP_SESSION_TERMINATED)
+                if (session.FinishSendTDMF || session.Status == SP_SessionStatus.SP_SS_TERMINATED)
                 {
                     Close();
                 }
@@ -161,7 +161,7 @@ namespace Telephone
             {
                 Session s = (Session)sender;
 
-                if ((accept && session.FinishSendTDMF) || s.Status == SP_SessionStatus.SP_SESSION_TERMINATED)
+                if ((accept && session.FinishSendTDMF) || s.Status == SP_SessionStatus.SP_SS_TERMINATED)
                 {
                     Dispatcher.BeginInvoke(new Procedure(OnClose));
                 }

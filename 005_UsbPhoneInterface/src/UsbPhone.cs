@@ -108,6 +108,8 @@ namespace UsbPhoneInterface
         Dialing,
         Ringing,
         Connected,
+        Registering,
+        Disconnecting,
     }
 
     ///////////////////////////////////////////////////////////////////////////////////////////
@@ -161,5 +163,9 @@ namespace UsbPhoneInterface
         KEY_BACKSPACE,
         KEY_MUTE,
         KEY_SPEAKERPHONE
+    }
+
+    public class CallDetailes
+    {
     }
 };
