@@ -41,6 +41,7 @@ namespace Telephone
         public MessengerControl()
         {
             InitializeComponent();
+            AddCommand(ApplicationCommands.Close, CloseTab);
         }
 
         private XmppClient.MessageReceiveHandler delegateMessageReceive;

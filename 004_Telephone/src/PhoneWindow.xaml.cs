@@ -273,6 +273,7 @@ namespace Telephone
                     phoneCore.EventIncomingCall += new DelegateCallChange(EventIcomingCall);
                     phoneCore.EventTerminateCall += new DelegateCallChange(EventTerminateCall);
                     phoneCore.EventAnsweredCall += new DelegateCallChange(EventAnsweredCall);
+                    phoneCore.EventCallBusyHere += new DelegateCallChange(EventCallBusy);
                     phoneCore.EventProfileChange += new DelegateProfileChange(EventProfileStatus);
                     phoneCore.EventAccessDeniedToSwitch += new DelegateMessageShow(phoneCore_EventAccessDeniedToSwith);
                     phoneCore.OnFillImage += new Phone.Net.Core.DelegateFillImage(phoneCore_OnFillImage);
@@ -687,6 +688,17 @@ namespace Telephone
                         {
                             InviteCall(textBoxNumber.Text, "", false);
                         }
+                    }
+                }
+
+                // After a busy answer during auto-redial the number is dialled again once the
+                // busy call is gone. Terminate clears EnableAutoRinging and stops the loop.
+                if (enableRetryRinging && phoneCore != null && phoneCore.ActiveSession == null)
+                {
+                    enableRetryRinging = false;
+                    if (EnableAutoRinging)
+                    {
+                        AutoRinging();
                     }
                 }
 
@@ -1367,7 +1379,10 @@ namespace Telephone
             //controls
             buttonConfig.IsEnabled = true;
             transferEnable = false;
-            autoRingingNumber = null;
+            if (!EnableAutoRinging)
+            {
+                autoRingingNumber = null;
+            }
             butReg.IsEnabled = true;
             textBoxNumber.Text = null;
 
@@ -1582,6 +1597,7 @@ namespace Telephone
             messenger.OnErrorMessage += new XmppClient.ErrorMessage(messenger_OnErrorMessage);
 
             messengerWindow = new MessengerWindow(messenger);
+            messengerWindow.messengerControl1.UserManager = userManager;
 
             messenger.Enabled = configManager.Config.EnableXmpp;
             if (messenger.Enabled)
@@ -2174,7 +2190,8 @@ namespace Telephone
         {
             if (phoneCore.ActiveSession == null)
             {
-                InviteCall(autoRingingNumber, "", IsP2P(autoRingingNumber));
+                string number = configManager.Config.AutoRingingNumber + autoRingingNumber;
+                InviteCall(number, "", IsP2P(number));
             }
 
             // The attempt is counted even when a session already exists and no call was placed.
@@ -3564,6 +3581,7 @@ namespace Telephone
                     // The dialled number is the configured prefix followed by the target. A prefix
                     // "8" and a target "1234" dial "81234".
                     string number = configManager.Config.AutoRingingNumber + autoRingingNumber;
+                    EnableAutoRinging = true;
                     InviteCall(number, "", IsP2P(number));
                 }
                 else
@@ -4243,6 +4261,7 @@ namespace Telephone
 
         private void textBoxNumber_TextChanged(object sender, TextChangedEventArgs e)
         {
+            selectCall = SelectCall.manual;
             try
             {
                 if (usbPhone != null)

@@ -164,7 +164,9 @@ namespace Telephone
 
         private void buttonClose_Click(object sender, RoutedEventArgs e)
         {
-
+            // The tab that holds this control is the target, so MessengerControl.CloseTab gets it
+            // as the source.
+            ApplicationCommands.Close.Execute(null, Parent as IInputElement);
         }
 
         /// <summary>
