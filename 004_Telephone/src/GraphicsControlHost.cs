@@ -1,0 +1,9 @@
+namespace Telephone
+{
+    /// <summary>
+    /// PhoneWindow only declares a field of this type and never uses it.
+    /// </summary>
+    public class GraphicsControlHost
+    {
+    }
+}
