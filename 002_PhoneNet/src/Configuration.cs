@@ -95,6 +95,7 @@ namespace Phone.Net
         private bool enableXmpp = false;
         private bool enableWebRequest = false;
         private bool enableViewSIPConfig = true;
+        private bool enableSaveSipConfig = true;
         private bool enabledSIPRegistration = true;
         private bool enableSaveWebAccess = true;
         private string reportServer = "";
@@ -693,11 +694,12 @@ namespace Phone.Net
         }
 
         /// <summary>
-        /// Раздел Sip читается и пишется всегда: учётная запись хранится в файле настроек.
+        /// Раздел Sip читается, пока включено (по умолчанию): учётная запись хранится в файле настроек.
         /// </summary>
         public bool EnableSaveSipConfig
         {
-            get { return true; }
+            get { return enableSaveSipConfig; }
+            set { Set(ref enableSaveSipConfig, value, "EnableSaveSipConfig"); }
         }
 
         /// <summary>
