@@ -25,6 +25,8 @@ namespace Tests
             public readonly List<string> List = new List<string>();
             public void Add(string e) { lock (List) List.Add(e); }
             public bool Has(string e) { lock (List) return List.Contains(e); }
+            public void Clear() { lock (List) List.Clear(); }
+            public int Count { get { lock (List) return List.Count; } }
         }
 
         static string NewNumber()
@@ -129,7 +131,8 @@ namespace Tests
             Core core = NewCore(NewNumber(), events, "");
 
             core.Login();
-            Wait(() => core.ProfileStatus == Library.SP_ProfileStatus.SP_PS_UNREGISTERED, "unregistered");
+            Wait(() => events.Count == 2, "unregistered");
+            Assert.Equal(Library.SP_ProfileStatus.SP_PS_UNREGISTERED, core.ProfileStatus);
             Assert.Equal("SP_PS_REGISTERING 0", events.List[0]);
             Assert.StartsWith("SP_PS_UNREGISTERED 4", events.List[1]);
             Assert.StartsWith("4", core.SipErrorCode);
@@ -171,8 +174,8 @@ namespace Tests
 
             for (int round = 0; round < 2; round++)
             {
-                aEvents.List.Clear();
-                bEvents.List.Clear();
+                aEvents.Clear();
+                bEvents.Clear();
                 Assert.True(a.InviteCall(bNumber, "B", false));
                 Wait(() => bEvents.Has("incoming " + aNumber), "incoming");
                 Wait(() => a.ActiveSession.Status == Library.SP_SessionStatus.SP_SS_RINGING, "ringing");

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Media;
 using System.Net;
@@ -15,7 +16,7 @@ namespace Phone.Net
     /// the peer (SmartQuality) and call-centre reports (Agent). Events come on the engine's thread;
     /// the windows pass them to their dispatcher themselves.
     /// </summary>
-    public class Core
+    public class Core : INotifyPropertyChanged
     {
         #region Delegates and events
         public delegate void DelegateFillImage(WriteableBitmap bm);
@@ -98,7 +99,21 @@ namespace Phone.Net
         #endregion
 
         #region Properties
-        public Configuration Config { get; set; }
+        /// <summary>
+        /// The window binds Config.* before Init is given the configuration, so a change is announced.
+        /// </summary>
+        public Configuration Config
+        {
+            get { return config; }
+            set
+            {
+                config = value;
+                if (PropertyChanged != null) PropertyChanged(this, new PropertyChangedEventArgs("Config"));
+            }
+        }
+        Configuration config;
+
+        public event PropertyChangedEventHandler PropertyChanged;
 
         public UserManager UserManager { get; set; }
 

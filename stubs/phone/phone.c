@@ -55,7 +55,6 @@ typedef struct { char name[128]; } SP_MediaDevDesc;
 typedef struct { int type; float left, top, right, bottom; } SP_Variant_RECTF;
 
 typedef int (*cb3)(void *, intptr_t, void *);
-typedef int (*phone_event_cb)(void *, intptr_t, int);
 typedef int (*dev_enum_cb)(SP_ChannelDirection *, SP_MediaDevDesc *, void *);
 typedef int (*codec_enum_cb)(void *, SP_Codec *);
 
@@ -144,8 +143,7 @@ static void *worker(void *arg) {
             else if (ph->cb[it->type]) {
                 void *f = ph->cb[it->type]; intptr_t u = userdata(it->target, it->type);
                 pthread_mutex_unlock(&mu);
-                if (it->type == M_PHONE_EVENT) ((phone_event_cb)f)(it->target, u, *(int *)it->args);
-                else ((cb3)f)(it->target, u, it->args);
+                ((cb3)f)(it->target, u, it->args);
                 pthread_mutex_lock(&mu);
             }
             free(it);
