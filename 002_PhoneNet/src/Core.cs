@@ -247,6 +247,11 @@ namespace Phone.Net
             }
 
             agent = new Agent();
+
+            // The window checks the saved device indices against these lists (Config.UpdateDevice),
+            // and the saved codec settings reach the engine before the first call.
+            GetDevices();
+            SetDevice();
         }
 
         void SetCallback(Library.SP_MessageType type, Delegate callback)
