@@ -268,6 +268,12 @@ namespace Tests
                 Assert.Equal(new[] { User.NotifyResult.early, User.NotifyResult.confirmed, User.NotifyResult.terminated }, states.ToArray());
             }
             Assert.Empty(b.UserManager.QueueUsers);
+
+            // a new registration watches the contact again
+            b.UnLogin();
+            Wait(() => !watched.IncludeToBLF, "unsubscribed");
+            b.Login();
+            Wait(() => watched.IncludeToBLF, "subscribed again");
         }
 
         [Fact]

@@ -111,10 +111,10 @@ namespace Phone.Net
         private string soundFileMessage = "";
         private int selectIndexProvider = 0;
         private Provider selectProvider = null;
-        private readonly bool enableProxy = false;
-        private readonly bool enableProxyAutorization = false;
+        private bool enableProxy = false;
+        private bool enableProxyAutorization = false;
         private readonly string proxy_address = "";
-        private readonly string proxy_username = "";
+        private string proxy_username = "";
         private string prox_password = "";
         private bool enableConnectAutomat = false;
         private string sipDisplayName = "";
@@ -515,11 +515,13 @@ namespace Phone.Net
         public bool EnableProxy
         {
             get { return enableProxy; }
+            set { Set(ref enableProxy, value, "EnableProxy"); }
         }
 
         public bool EnableProxyAutorization
         {
             get { return enableProxyAutorization; }
+            set { Set(ref enableProxyAutorization, value, "EnableProxyAutorization"); }
         }
 
         public string Proxy_address
@@ -530,6 +532,7 @@ namespace Phone.Net
         public string Proxy_username
         {
             get { return proxy_username; }
+            set { Set(ref proxy_username, value, "Proxy_username"); }
         }
 
         public string Prox_password

@@ -95,6 +95,8 @@ namespace Telephone
             config.EnableSaveWebAccess = cbSaveWebAccess.IsChecked.Value;
             // The proxy password is stored whether or not proxy authorization is checked.
             config.Prox_password = tbProxyPasw.Password;
+            config.EnableProxy = config.EnableProxyAutorization = chbEnableProxyAut.IsChecked.Value;
+            config.Proxy_username = tbProxyLogin.Text;
 
             int index = cbProviders.SelectedIndex;
 

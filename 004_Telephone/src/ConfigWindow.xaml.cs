@@ -133,6 +133,7 @@ namespace Telephone
         {
             System.Windows.Forms.OpenFileDialog openFileDialog = new System.Windows.Forms.OpenFileDialog();
             openFileDialog.InitialDirectory = System.AppDomain.CurrentDomain.BaseDirectory;
+            openFileDialog.RestoreDirectory = true;
 
             // Only .wav files are listed in the dialog.
             openFileDialog.Filter = "wav media|*.wav";

@@ -187,6 +187,7 @@ namespace Telephone
         {
             OpenFileDialog openFileDialog = new OpenFileDialog();
             openFileDialog.Filter = "image|*.png;*.jpg;*.bmp";
+            openFileDialog.RestoreDirectory = true;
             if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                 if (!string.IsNullOrEmpty(openFileDialog.FileName))

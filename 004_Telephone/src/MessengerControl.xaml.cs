@@ -130,7 +130,7 @@ namespace Telephone
                     {
                         TabItem sTab = (TabItem)usersTab.Items[i];
 
-                        if (sTab.Name == tabId)
+                        if ((sTab.Tag as string) == tabId)
                         {
                             find = true;
                             returnValue = i;
@@ -149,7 +149,7 @@ namespace Telephone
                         label.Padding = new Thickness(2);
 
                         tabItem.Header = label;
-                        tabItem.Name = tabId;
+                        tabItem.Tag = tabId;
 
                         tabItem.DataContext = user;
                         TalkUserControl talkUserControl = new TalkUserControl(jid, nick, client.UserName, client);
@@ -194,7 +194,7 @@ namespace Telephone
 
                     for (i = 0; i < UserManager.Notebook.Count && u == null; i++)
                     {
-                        if (jid.Contains(UserManager.Notebook[i].Jid))
+                        if (!string.IsNullOrEmpty(UserManager.Notebook[i].Jid) && jid.Contains(UserManager.Notebook[i].Jid))
                         {
                             u = UserManager.Notebook[i];
                         }

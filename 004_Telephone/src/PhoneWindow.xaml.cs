@@ -1889,7 +1889,10 @@ namespace Telephone
 
                 if (configManager.Config.EnableXmpp)
                 {
-                    InitMessenger();
+                    if (messenger == null)
+                    {
+                        InitMessenger();
+                    }
                 }
                 else
                 {
@@ -2820,6 +2823,10 @@ namespace Telephone
             try
             {
                 StopSound(SoundType.rington);
+                if (session.ResultCode != 486)
+                {
+                    EnableAutoRinging = false;
+                }
                 ButtonToIdle();
             }
             catch (Exception ex)
@@ -4615,6 +4622,7 @@ namespace Telephone
         {
             if (phoneCore != null)
             {
+                phoneCore.Config.EnableEchoMute = ((CheckBox)sender).IsChecked == true;
                 phoneCore.EchoCancel();
             }
         }
