@@ -178,5 +178,17 @@ namespace Tests
                 Assert.Matches(@"^\d\d:\d\d$", display[3]);
             }
         }
+
+        [Fact]
+        public void CallEnded_IsNotRedrawnByTheHandsetTimerWhilePhoneWindowHoldsBack()
+        {
+            using (var h = new Handset())
+            {
+                h.Phone.OnTimer(new PhoneState { State = State.Idle, RegisteredId = "1000" });
+                h.Phone.OnCallEnded();
+                System.Threading.Thread.Sleep(1500);
+                Assert.Equal("Call Ended", h.Display()[0]);
+            }
+        }
     }
 }

@@ -100,11 +100,11 @@ namespace Tests
 
         // ConfigManager.LoadConfiguration and Manager.Load/LoadStd call Logger.ShowError, which Mono
         // cannot compile, so the section readers they call are run directly, in the same order.
-        static Configuration Load(string file)
+        static Configuration Load(string file, Configuration config = null)
         {
             XmlDocument doc = new XmlDocument();
             doc.Load(file);
-            Configuration config = new Configuration();
+            config = config ?? new Configuration();
             foreach (string reader in new[] { "GetGlobalAtribute", "GetSipAtribute", "GetXmppAtribute", "GetDeviceAtribute", "GetProviders" })
             {
                 typeof(ConfigManager).GetMethod(reader, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { config, doc });
@@ -117,6 +117,9 @@ namespace Tests
         {
             Configuration config = Load(Shipped("stdconfig.xml"));
 
+            // The ring sounds are what the file sets unlike new Configuration(); the rest are its defaults.
+            Assert.Equal("Sound\\ring1.wav", config.SoundFileRington);
+            Assert.Equal("Sound\\ring1.wav", config.SoundFileMessage);
             Assert.Equal("English", config.Language.Name);
             Assert.Same(config.VideoResolutionsList[2], config.CurrentVideoResolution);
             Assert.Equal(1, config.SelectAudioFormat);
@@ -137,7 +140,7 @@ namespace Tests
             File.WriteAllText(file, "<configuration><Global><VideoResolution value=\"99\"/></Global>"
                 + "<Device><SelectAudioFormat value=\"7\"/></Device></configuration>");
 
-            Configuration config = Load(file);
+            Configuration config = Load(file, new Configuration { CurrentVideoResolution = null, SelectAudioFormat = 0 });
 
             // Unknown resolution and format: ConfigManager falls back to list item [2] and format 1.
             Assert.Same(config.VideoResolutionsList[2], config.CurrentVideoResolution);
@@ -150,6 +153,19 @@ namespace Tests
             {
                 Assert.Equal(i, config.VideoResolutionsList[i].Index);
             }
+        }
+
+        [Fact]
+        public void SaveSipConfigOff_SurvivesASaveAndALoad()
+        {
+            // SaveConfiguration calls Logger.ShowError, so its Global section is written directly.
+            XmlDocument doc = new XmlDocument();
+            XmlNode root = doc.AppendChild(doc.CreateElement("configuration"));
+            typeof(ConfigManager).GetMethod("SetGlobalAtribute", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { new Configuration { EnableSaveSipConfig = false }, doc, root });
+            string file = Path.Combine(dir, "config.xml");
+            doc.Save(file);
+
+            Assert.False(Load(file).EnableSaveSipConfig);
         }
 
         [Fact]
@@ -189,6 +205,20 @@ namespace Tests
             {
                 string value = (string)p.GetValue(language, null);
                 Assert.False(value.Any(c => c >= '\u0400' && c <= '\u04FF'), p.Name + " = " + value);
+            }
+        }
+
+        [Fact]
+        public void ShippedRussianLn_GivesBackTheBuiltInTexts()
+        {
+            LocalizationLanguage language = new LocalizationLanguage();
+            Assert.True(language.LoadPropertyValue(Shipped(Path.Combine("Language", "English.ln"))));
+
+            Assert.True(language.LoadPropertyValue(Shipped(Path.Combine("Language", "Russian.ln"))));
+
+            foreach (var p in typeof(LocalizationLanguage).GetProperties())
+            {
+                Assert.Equal(p.GetValue(new LocalizationLanguage(), null), p.GetValue(language, null));
             }
         }
 

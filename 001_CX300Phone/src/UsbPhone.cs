@@ -215,6 +215,13 @@ namespace CX300Phone
                 SendReport(buffer3);
             }
 
+            // PhoneWindow holds its refresh back 3 s (timerPerf2) after a call ends; timer_ then
+            // waits as long, so it does not redraw the idle state over "Call Ended".
+            if (timer_ != null)
+            {
+                timer_.Change(3000, 1000);
+            }
+
             WriteLine(1, "Call Ended");
             WriteLine(2, "");
             WriteLine(3, "");

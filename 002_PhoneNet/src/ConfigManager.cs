@@ -213,8 +213,8 @@ namespace Phone.Net
                     // the file.
                     result.GetLanguages();
                     GetGlobalAtribute(result, doc);
-                    // EnableSaveSipConfig is not read by GetGlobalAtribute, so this test sees the
-                    // value the new Configuration starts with, not the one in the file.
+                    // EnableSaveSipConfig is read by GetGlobalAtribute, so with it off in the file
+                    // the Sip section is skipped.
                     if (result.EnableSaveSipConfig)
                     {
                         GetSipAtribute(result, doc);
@@ -659,6 +659,7 @@ namespace Phone.Net
                 config.MainWindowHeigth = Convert.ToInt32(GetValue(Node, "MainWindowHeigth"));
                 config.ScreenMode = Convert.ToInt32(GetValue(Node, "ScreenMode"));
                 config.EnableSaveWebAccess = GetValueBool(Node, "EnableSaveWebAccess", true);
+                config.EnableSaveSipConfig = GetValueBool(Node, "EnableSaveSipConfig", true);
                 config.SelectIndexProvider = GetValueInt(Node, "SelectIndexProvider", 0);
                 // Log level must be 0..6; anything else, including junk text, becomes 6.
                 config.Log_Level = GetValueInt(Node, "Log_Level", 6, 0,6);

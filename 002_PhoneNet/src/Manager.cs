@@ -65,6 +65,7 @@ namespace Phone.Net
             {
                 Config = ConfigManager.LoadConfiguration(ConfigFile);
             }
+            LoadOtherProviders();
             SetLanguage();
         }
 

@@ -113,6 +113,8 @@ namespace Telephone
             // Only Yes deletes and closes the dialog with a false result. No leaves it open.
             if (System.Windows.MessageBox.Show(infoDelete + " '"+ user.Name +"'?", LocalizationLanguage.L.MessageHeader_Question, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
             {
+                phone.Subscribe.DeleteContact(user, false);
+                userManager.DeleteFromList(userManager.BaseUsers, user);
                 userManager.DeleteFromList(userManager.Notebook, user);
                 this.DialogResult = false;
             }

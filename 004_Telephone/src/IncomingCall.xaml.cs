@@ -110,7 +110,7 @@ namespace Telephone
         private void butDecline_Click(object sender, RoutedEventArgs e)
         {
            // This handler does not close the window; Call_PropertyChanged closes it once the
-           // session reaches idle.
+           // session reaches SP_SS_TERMINATED.
            declineCall = true;
            if (Call != null)
             {  
@@ -226,7 +226,7 @@ namespace Telephone
             if (sender != null && sender is Session)
             {
                 Session call = sender as Session;
-                // Окно закрывается, когда звонок перешёл в состояние idle
+                // Окно закрывается, когда звонок перешёл в состояние SP_SS_TERMINATED
                 if (call != null && call.Status == SP_SessionStatus.SP_SS_TERMINATED)
                     this.Dispatcher.BeginInvoke(new Procedure(OnClose));
             }

@@ -115,7 +115,7 @@ namespace Telephone
                 if (!string.IsNullOrEmpty(jid))
                 {
                     // Tabs are keyed only by the part before '@', so "bob@a/home" and "bob@b"
-                    // share one tab. A jid without '@' keeps the plain "tabId" name, so all such
+                    // share one tab. A jid without '@' keeps the plain "tabId" Tag, so all such
                     // jids share a single tab.
                     string[] j = jid.Split('@');
 

@@ -2266,6 +2266,7 @@ namespace Telephone
                             // notebook and the list is saved.
                             phoneCore.Subscribe.DeleteContact(user, false);
                             userManager.DeleteFromList(userManager.Notebook, user);
+                            userManager.DeleteFromList(userManager.BaseUsers, user);
 
                             userManager.Save();
                         }
@@ -2527,7 +2528,7 @@ namespace Telephone
         void Invoke_phoneCore_onSessionStateChange(Phone.Net.Session session, SP_SessionStateArgs args)
         {
             // Session changes matter here only when a handset is attached. CallTime is reset and
-            // then measured from the session start for ACTIVE and FINISHED.
+            // then measured from the session start for SP_SS_ANSWERED and SP_SS_TERMINATED.
             if (session != null && usbPhone != null)
             {
                 try
@@ -2557,7 +2558,7 @@ namespace Telephone
                     tubeState.RemoteName = session.DisplayName;
                     tubeState.RemoteId = session.Number;
                     tubeState.RegisteredId = configManager.Config.SipID;
-                    // On FINISHED only OnCallEnded is sent. The state refresh is left to the
+                    // On SP_SS_TERMINATED only OnCallEnded is sent. The state refresh is left to the
                     // timer.
                     if (session.Status != SP_SessionStatus.SP_SS_TERMINATED)
                     {
@@ -2632,7 +2633,7 @@ namespace Telephone
                 try
                 {
                     // The handset shows Idle with the registered ID only while registered. Every
-                    // other status shows OutOfService with an empty ID.
+                    // other status shows Offline with an empty ID.
                     if (ProfileStatus == SP_ProfileStatus.SP_PS_REGISTERED)
                     {
                         tubeState.State = UsbPhoneInterface.State.Idle;
@@ -2708,7 +2709,7 @@ namespace Telephone
             {
                 buttonVoipReg.ToolTip = LocalizationLanguage.L.labelStatusReg_REGISTERED;
                 buttonVoipReg.BackImageSource = ImageButton.ChangeImage("Image/indicatorT_Online.png");
-                // Only PS_Ok shows the "active" menu header. Statuses not listed here leave the
+                // Only SP_PS_REGISTERED shows the "active" menu header. Statuses not listed here leave the
                 // icon and tooltip unchanged.
                 butReg.Header = LocalizationLanguage.L.labelTabPhone + ": " + LocalizationLanguage.L.butReg_Active;
             }
@@ -3306,7 +3307,7 @@ namespace Telephone
         }
         public void Invoke_Key2(KeyType key)
         {
-            // Only Delete is handled: it removes the last character, and an empty number is left
+            // Only KEY_BACKSPACE is handled: it removes the last character, and an empty number is left
             // as it is.
             if (key == KeyType.KEY_BACKSPACE)
             {
@@ -3659,7 +3660,7 @@ namespace Telephone
         {
             if (phoneCore.ActiveSession != null)
             {
-                // DTMF is sent only while the session is ACTIVE. Digits typed during ringing or
+                // DTMF is sent only while the session is SP_SS_ANSWERED. Digits typed during ringing or
                 // hold only change the text box.
                 if (phoneCore.ActiveSession.Status == SP_SessionStatus.SP_SS_ANSWERED)
                 {
