@@ -230,8 +230,8 @@ namespace Tests
 
             a.SendSmartCommand(Lexem.soundRate_plus);
 
-            Wait(() => b.Config.CurrentSoundRate == 1, "sound rate step");
-            Assert.Equal(8000, ChannelState(b.ActiveSession.AudioChannel, Library.SP_State.SP_S_MAGICAUDIO));
+            Wait(() => ChannelState(b.ActiveSession.AudioChannel, Library.SP_State.SP_S_MAGICAUDIO) == 8000, "sound rate step");
+            Assert.Equal(1, b.Config.CurrentSoundRate);
             Wait(() => bEvents.Has("state SP_SS_DTMF"), "dtmf state");
         }
 
@@ -267,7 +267,7 @@ namespace Tests
             {
                 Assert.Equal(new[] { User.NotifyResult.early, User.NotifyResult.confirmed, User.NotifyResult.terminated }, states.ToArray());
             }
-            Assert.Empty(b.UserManager.QueueUsers);
+            Wait(() => b.UserManager.QueueUsers.Count == 0, "queue emptied");
 
             // a new registration watches the contact again
             b.UnLogin();
@@ -316,6 +316,65 @@ namespace Tests
             Assert.True(core.InviteCall("5550104", "Far", false));
             Wait(() => core.ActiveSession.AudioChannel != null, "audio");
             Assert.Equal(Library.SP_CodecType.SP_CT_SPEEX, core.ActiveSession.AudioChannel.CodecType);
+        }
+
+        [Fact]
+        public void Preview_SendsFramesTheWindowDraws()
+        {
+            Core core = NewCore(NewNumber(), new Events());
+            string frame = null;
+            core.EventPrevFrameCallback += (format, width, height, data) => frame = format + " " + (data.Length == width * height * 3);
+
+            core.EnableVideoPreview = true;
+
+            Wait(() => frame != null, "preview frame");
+            Assert.Equal("SP_PF_BGR24 True", frame);
+        }
+
+        [Fact]
+        public void StoppedVideoSend_StopsThePeersPicture()
+        {
+            string bNumber = NewNumber();
+            Events aEvents = new Events(), bEvents = new Events();
+            Core a = Registered(NewNumber(), aEvents);
+            Core b = Registered(bNumber, bEvents);
+            int frames = 0;
+            b.EventReceiveFrameCallback += (format, width, height, data) => Interlocked.Increment(ref frames);
+            a.EnableVideoSend = b.EnableVideoSend = true;
+            Connect(a, aEvents, b, bEvents, bNumber);
+            Wait(() => frames > 0, "peer's picture");
+
+            a.EnableVideoSend = false;
+            a.SendVideo();
+            Thread.Sleep(200);
+            Interlocked.Exchange(ref frames, 0);
+            Thread.Sleep(300);
+            Assert.Equal(0, frames);
+        }
+
+        [Fact]
+        public void AudioCall_ArrivesWithoutVideo()
+        {
+            string bNumber = NewNumber();
+            Core a = Registered(NewNumber(), new Events());
+            Core b = Registered(bNumber, new Events());
+
+            Assert.True(a.InviteCall(bNumber, "B", false));
+            Wait(() => b.ActiveSession != null, "incoming call");
+            Assert.False(b.ActiveSession.WithVideo);
+        }
+
+        [Fact]
+        public void P2PCall_GoesToHistoryWithItsUri()
+        {
+            Core core = Registered(NewNumber(), new Events());
+
+            Assert.True(core.InviteCall("5550105@localhost", "Far", true));
+            core.TerminateAllCall();
+
+            Wait(() => core.UserManager.HistoryUsers.Count == 1, "history");
+            Assert.Equal("sip:5550105@localhost", core.UserManager.HistoryUsers[0].sipUri);
+            Assert.True(core.UserManager.HistoryUsers[0].EnableP2P);
         }
     }
 }

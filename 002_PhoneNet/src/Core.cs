@@ -220,6 +220,8 @@ namespace Phone.Net
                 Library.SP_PhoneSetStateStr(phone, Library.SP_State.SP_S_LOGDIR, applicationConfigPath);
                 Library.SP_PhoneSetStateInt(phone, Library.SP_State.SP_S_LOGLEVEL, Config.Log_Level);
             }
+            // video frames come in a format that PhoneWindow draws (BGR24 or ARGB)
+            Library.SP_PhoneSetStateInt(phone, Library.SP_State.SP_S_DEFPIXELXFORMAT, (int)Library.SP_PixelFormat.SP_PF_BGR24);
 
             onProfileState = ProfileStateChanged;
             onSessionIncoming = SessionIncoming;
@@ -485,13 +487,14 @@ namespace Phone.Net
             {
                 uri = "sip:" + uri;
             }
-            string sip, domain;
+            string sip, domain, p2pUri = null;
             if (enableP2P && Library.TryParseUri(number, out sip, out domain))
             {
                 number = sip;
+                p2pUri = uri;
             }
 
-            bool placed = Call(number, displayName, uri, 0);
+            bool placed = Call(number, displayName, uri, 0, p2pUri);
             if (placed)
             {
                 Report(delegate { if (conference != null) conference.DoCall(number); });
@@ -511,10 +514,10 @@ namespace Phone.Net
                 return false;
             }
             string uri = "sip:" + sipNumber + Library.sabaka + (String.IsNullOrEmpty(Config.SipDomain) ? Config.SipServerRegistrar : Config.SipDomain);
-            return Call(sipNumber, name, uri, id);
+            return Call(sipNumber, name, uri, id, null);
         }
 
-        bool Call(string number, string displayName, string uri, int pickupId)
+        bool Call(string number, string displayName, string uri, int pickupId, string p2pUri)
         {
             if (phone == IntPtr.Zero || profile == IntPtr.Zero)
             {
@@ -539,6 +542,7 @@ namespace Phone.Net
 
             Session session = new Session(this, id, number, displayName, false);
             session.WithVideo = Config.EnableVideo && EnableVideoSend;
+            session.P2PUri = p2pUri;
             session.Status = Library.SP_SessionStatus.SP_SS_REGISTERING;
             lock (sync)
             {
@@ -560,12 +564,12 @@ namespace Phone.Net
         }
 
         /// <summary>
-        /// Video is offered (or accepted) with the current size when the phone has video
+        /// A video call (EnableVideoSend) of a phone with video offers (or accepts) video with the current size
         /// </summary>
         void OfferVideo(IntPtr id)
         {
             int size = 0;
-            if (Config.EnableVideo && Config.CurrentVideoResolution != null)
+            if (Config.EnableVideo && EnableVideoSend && Config.CurrentVideoResolution != null)
             {
                 size = Config.CurrentVideoResolution.Index;
             }
@@ -834,6 +838,8 @@ namespace Phone.Net
             user.SipNumber = session.Number;
             user.Name = session.DisplayName;
             user.CallType = session.IsIncoming ? CallType.Incoming : CallType.Outgoing;
+            user.sipUri = session.P2PUri;
+            user.EnableP2P = session.P2PUri != null;
             user.TimeStart = session.TimeStartUTC.ToLocalTime();
 
             SendOrPostCallback add = delegate

@@ -19,6 +19,11 @@ namespace Phone.Net
         bool finishSendTDMF;
 
         /// <summary>
+        /// SendDTMF calls whose tones are not all sent yet
+        /// </summary>
+        int pendingDTMF;
+
+        /// <summary>
         /// Tones of two SendDTMF calls are not mixed
         /// </summary>
         static readonly object dtmfLock = new object();
@@ -51,6 +56,11 @@ namespace Phone.Net
         internal bool IsIncoming { get; set; }
 
         public bool WithVideo { get; internal set; }
+
+        /// <summary>
+        /// Address of a direct (P2P) call, else null
+        /// </summary>
+        internal string P2PUri { get; set; }
 
         /// <summary>
         /// The conversation is going on (answered and not yet ended)
@@ -123,7 +133,7 @@ namespace Phone.Net
 
         /// <summary>
         /// Send the symbols as DTMF tones one by one in the background; ValueSendDTMF counts them and
-        /// FinishSendTDMF is set after the last one
+        /// FinishSendTDMF is set after the last one when no other SendDTMF is pending
         /// </summary>
         public void SendDTMF(string dtmf)
         {
@@ -132,6 +142,7 @@ namespace Phone.Net
                 return;
             }
 
+            Interlocked.Increment(ref pendingDTMF);
             Thread thread = new Thread(delegate ()
             {
                 lock (dtmfLock)
@@ -146,7 +157,7 @@ namespace Phone.Net
                         ValueSendDTMF = i + 1;
                         Thread.Sleep(dtmfPause);
                     }
-                    FinishSendTDMF = true;
+                    if (Interlocked.Decrement(ref pendingDTMF) == 0) FinishSendTDMF = true;
                 }
             });
             thread.IsBackground = true;

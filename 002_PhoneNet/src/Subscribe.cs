@@ -2,6 +2,7 @@ using System;
 using System.Windows.Threading;
 using System.Runtime.InteropServices;
 using System.Diagnostics;
+using System.Threading;
 
 namespace Phone.Net
 {
@@ -23,6 +24,11 @@ namespace Phone.Net
         bool isDispose = false;
 
         DateTime timeStart = DateTime.MinValue;
+
+        /// <summary>
+        /// Context of the thread that made Subscribe (Core.Init, the window's), for QueueUsers shown by the window
+        /// </summary>
+        SynchronizationContext context;
 
         /// <summary>
         /// The delegates are held in static fields so the garbage collector cannot reclaim them
@@ -91,6 +97,7 @@ namespace Phone.Net
             this.config = config;
             this.profile = profile;
             this.userManager = userManager;
+            context = SynchronizationContext.Current;
 
             // Function pointers are taken from delegates that stay referenced for the life of the
             // process; a delegate held only in a local would be collected and the native callback
@@ -139,27 +146,32 @@ namespace Phone.Net
                         user.TimeStart = DateTime.Now;
                         user.State = User.NotifyResult.early;
                         user.CallId = arg.szCallId; 
-                        userManager.AddToListNotExist(userManager.QueueUsers, user);       // add incoming call
+                        ChangeQueue(delegate { userManager.AddToListNotExist(userManager.QueueUsers, user); });       // add incoming call
                     }
                     else
                     {
-                        // On terminated, subscribers are told the call ended with CallType set to
-                        // None before the entry is removed from the queue.
-                        if (arg.szState == "terminated")
+                        string callId = arg.szCallId;
+                        bool terminated = arg.szState == "terminated";
+                        ChangeQueue(delegate
                         {
-                            User user = userManager.FindUserCallId(userManager.QueueUsers, arg.szCallId);
-
-                            if (user != null)
+                            // On terminated, subscribers are told the call ended with CallType set to
+                            // None before the entry is removed from the queue.
+                            if (terminated)
                             {
-                                user.CallType = CallType.None;
+                                User user = userManager.FindUserCallId(userManager.QueueUsers, callId);
 
-                                if (EventBlfCall != null)
+                                if (user != null)
                                 {
-                                    EventBlfCall(user);
+                                    user.CallType = CallType.None;
+
+                                    if (EventBlfCall != null)
+                                    {
+                                        EventBlfCall(user);
+                                    }
                                 }
                             }
-                        }
-                        userManager.DeleteFromListByCallId(userManager.QueueUsers, arg.szCallId);
+                            userManager.DeleteFromListByCallId(userManager.QueueUsers, callId);
+                        });
                     }
                 }
                 catch (Exception e)
@@ -198,6 +210,26 @@ namespace Phone.Net
                 Logger.Log.Error(this + ". ProfileBlfStateChangedCallback: " + e.Message);
             }
             return 0;
+        }
+
+        /// <summary>
+        /// QueueUsers changes on the thread of the context (as Core.AddHistory changes HistoryUsers)
+        /// </summary>
+        void ChangeQueue(Action change)
+        {
+            SendOrPostCallback run = delegate
+            {
+                try
+                {
+                    change();
+                }
+                catch (Exception e)
+                {
+                    Logger.Log.Error(this + ". ChangeQueue: " + e.Message);
+                }
+            };
+            if (context != null) context.Post(run, null);
+            else run(null);
         }
 
         /// <summary>

@@ -307,6 +307,9 @@ namespace Telephone
                     listBoxHistory.DataContext = userManager;
                     listBoxHistory.ItemsSource = userManager.HistoryUsers;
 
+                    listBoxQueue.DataContext = userManager;
+                    listBoxQueue.ItemsSource = userManager.QueueUsers;
+
                     notifyWindow = new NotifyWindow(phoneCore);
 
                     if (configManager.Config.EnableXmpp)
@@ -3851,6 +3854,14 @@ namespace Telephone
             if (e.LeftButton == MouseButtonState.Pressed)
             {
                 InviteAbonentFromList(listBoxHistory);
+            }
+        }
+
+        private void listBoxQueue_MouseDoubleClick(object sender, MouseButtonEventArgs e)
+        {
+            if (e.LeftButton == MouseButtonState.Pressed)
+            {
+                PickupAbonentFromList(listBoxQueue);
             }
         }
 

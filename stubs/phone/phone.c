@@ -23,7 +23,7 @@ enum { R_OK, R_INVARGS, R_INVHANDLE, R_INVMODE, R_NOTFOUND, R_NOTREADY, R_ALREAD
 enum { M_PHONE_EVENT = 1, M_PROFILE_STATE, M_BLF_STATE, M_BLF_NOTIFY, M_SESSION_INCOMING, M_SESSION_STATE,
        M_CHANNEL_STATE, M_MEDIA_FRAME, M_LAST };
 /* SP_State (the ones the engine acts on) */
-enum { S_USERDATA = 1, S_DIRECTION = 4, S_PICKUPID = 5, S_VIDEOSIZE = 11, S_VIDEOFPS = 13,
+enum { S_USERDATA = 1, S_DIRECTION = 4, S_PICKUPID = 5, S_VIDEOSIZE = 11, S_VIDEOFPS = 13, S_DEFPIXELXFORMAT = 19,
        S_WNDHANDLE = 31, S_VIDEOOUTRECT = 32, S_MAX = 129 };
 enum { PS_DISABLED, PS_REGISTERING, PS_REGISTERED, PS_UNREGISTERING, PS_UNREGISTERED };
 enum { SS_TERMINATED, SS_REGISTERING, SS_TRYING, SS_RINGING, SS_PROGRESS, SS_ANSWERED, SS_DTMF };
@@ -443,10 +443,16 @@ EXPORT int SP_PhoneCaptureDevice(phone *ph, SP_ChannelDirection *d, channel **pc
     return r;
 }
 
-/* video frames: a started video channel that refers to the callback gets RGB24 frames of its set size */
+/* video frames: a started video channel that refers to the callback gets frames of its set size in the phone's
+   pixel format (SP_S_DEFPIXELXFORMAT: BGR24, ARGB, ABGR, else RGB24) while a camera is captured for it: by the
+   preview channel itself, or in a call by the peer's started video channel (a simulated far end always sends) */
+static int camera_on(channel *c) {
+    channel *src = c->se ? (c->se->peer ? c->se->peer->vid : NULL) : c;
+    return (c->se && c->se->far) || (src && src->h.alive && src->started && src->capOn);
+}
 static int frames_to(channel *c, phone *ph) {
     return c->h.kind == K_CHANNEL && c->h.alive && c->ph == ph && c->type == MCT_VIDEO && c->started
-        && c->refType == MST_CALLBACK && c->refOn && (!c->se || !c->se->hold);
+        && c->refType == MST_CALLBACK && c->refOn && (!c->se || !c->se->hold) && camera_on(c);
 }
 static double next_frame_due(phone *ph) {
     double due = 1e300;
@@ -464,10 +470,11 @@ static void send_frames(phone *ph) {
         int fps = c->st[S_VIDEOFPS] > 0 ? c->st[S_VIDEOFPS] : 15, vs = c->st[S_VIDEOSIZE];
         c->nextFrame = t + 1000.0 / fps;
         if (vs <= 0 || vs > 16 || !ph->cb[M_MEDIA_FRAME]) continue;
+        int px = ph->st[S_DEFPIXELXFORMAT], bpp = px == 6 || px == 7 ? 4 : 3;
         SP_MediaFrame f; memset(&f, 0, sizeof f);
         f.session = c->se; f.channel = c; f.format.type = MCT_VIDEO; f.format.codec = c->codec.iCodec;
-        f.format.px_fmt = 1; f.format.width = sizes[vs][0]; f.format.height = sizes[vs][1];
-        f.format.pitch = f.format.width * 3; f.size = f.format.pitch * f.format.height;
+        f.format.px_fmt = px == 2 || bpp == 4 ? px : 1; f.format.width = sizes[vs][0]; f.format.height = sizes[vs][1];
+        f.format.pitch = f.format.width * bpp; f.size = f.format.pitch * f.format.height;
         unsigned char *data = malloc((size_t)f.size), shade = (unsigned char)(c->frameNo++ * 8);
         for (int k = 0; k < f.size; k++) data[k] = (unsigned char)(shade + k / f.format.pitch);
         f.data = data;
