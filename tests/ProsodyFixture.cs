@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 
@@ -30,10 +29,7 @@ namespace Tests
             Run("cert-sync", "--user ca.crt", data);
             Run("chown", "-R prosody:prosody \"" + data + "\"", data);
 
-            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            Port = ProvisioningServer.FreePort();
 
             string config = Path.Combine(Folder, "prosody.cfg.lua");
             File.WriteAllText(config,
@@ -71,7 +67,7 @@ namespace Tests
             throw new InvalidOperationException("prosody does not listen on port " + Port);
         }
 
-        static void Run(string file, string args, string folder)
+        internal static void Run(string file, string args, string folder)
         {
             using (Process p = Process.Start(new ProcessStartInfo(file, args) { UseShellExecute = false, WorkingDirectory = folder, RedirectStandardOutput = true, RedirectStandardError = true }))
             {

@@ -61,12 +61,9 @@ namespace Tests
         public X509Certificate2 Certificate()
         {
             string cert = Path.Combine(Folder, "cert");
-            string pfx = Path.Combine(cert, "server.pfx");
             // 3DES/SHA1 protection: Mono cannot read the AES one openssl 3 uses by default.
-            var openssl = Process.Start(new ProcessStartInfo("openssl", "pkcs12 -export -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1 -passout pass:test" +
-                " -in \"" + Path.Combine(cert, "server.crt") + "\" -inkey \"" + Path.Combine(cert, "server.key") + "\" -out \"" + pfx + "\"") { UseShellExecute = false });
-            openssl.WaitForExit();
-            return new X509Certificate2(pfx, "test");
+            ProsodyFixture.Run("openssl", "pkcs12 -export -keypbe PBE-SHA1-3DES -certpbe PBE-SHA1-3DES -macalg sha1 -passout pass:test -in server.crt -inkey server.key -out server.pfx", cert);
+            return new X509Certificate2(Path.Combine(cert, "server.pfx"), "test");
         }
 
         public static int FreePort()

@@ -20,20 +20,24 @@ namespace Tests
     public class RemoteAccessTests : IClassFixture<ProvisioningServer>
     {
         readonly ProvisioningServer server;
+        bool? succes;
+        string result;
+        readonly ManualResetEventSlim raised = new ManualResetEventSlim();
 
         public RemoteAccessTests(ProvisioningServer server)
         {
             this.server = server;
         }
 
-        // Set up as PhoneWindow.LoginWeb does, from the selected provider.
-        static UserAccess NewAccess(string url, string login)
+        // Set up as PhoneWindow.LoginWeb does, from the selected provider; OnDelegateAccess fills succes and result and sets raised.
+        UserAccess NewAccess(string url, string login)
         {
             var access = new UserAccess();
             access.Web_url = url;
             access.Web_login = login;
             access.Web_password = ProvisioningServer.Password;
             access.enableProxy = false;
+            access.OnDelegateAccess += (s, reason) => { succes = s; result = reason; raised.Set(); };
             return access;
         }
 
@@ -41,10 +45,6 @@ namespace Tests
         public void GetAccess_KnownAccount_FillsSipAccountAndRaisesSuccess()
         {
             UserAccess access = NewAccess(server.Url, ProvisioningServer.Login);
-            bool? succes = null;
-            string result = null;
-            var raised = new ManualResetEventSlim();
-            access.OnDelegateAccess += (s, reason) => { succes = s; result = reason; raised.Set(); };
 
             access.GetAccess();
 
@@ -63,8 +63,6 @@ namespace Tests
         {
             // A request, if one were sent, would fail at once and raise OnDelegateAccess(false).
             UserAccess access = NewAccess("localhost:" + ProvisioningServer.FreePort(), "");
-            var raised = new ManualResetEventSlim();
-            access.OnDelegateAccess += (s, reason) => raised.Set();
 
             access.GetAccess();
 
@@ -75,10 +73,6 @@ namespace Tests
         public void GetAccess_UnreachableServer_RaisesFailureWithReason()
         {
             UserAccess access = NewAccess("localhost:" + ProvisioningServer.FreePort(), ProvisioningServer.Login);
-            bool? succes = null;
-            string result = null;
-            var raised = new ManualResetEventSlim();
-            access.OnDelegateAccess += (s, reason) => { succes = s; result = reason; raised.Set(); };
 
             access.GetAccess();
 
@@ -112,8 +106,6 @@ namespace Tests
             try
             {
                 UserAccess access = NewAccess("localhost:" + ((IPEndPoint)listener.LocalEndpoint).Port, ProvisioningServer.Login);
-                var raised = new ManualResetEventSlim();
-                access.OnDelegateAccess += (s, reason) => raised.Set();
 
                 access.GetAccess();
 

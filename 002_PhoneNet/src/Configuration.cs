@@ -738,7 +738,7 @@ namespace Phone.Net
             {
                 codecs = videoCodecs;
             }
-            if (codecs == null || codec == null)
+            if (codecs == null)
             {
                 return;
             }

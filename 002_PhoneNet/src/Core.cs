@@ -842,19 +842,28 @@ namespace Phone.Net
             user.EnableP2P = session.P2PUri != null;
             user.TimeStart = session.TimeStartUTC.ToLocalTime();
 
-            SendOrPostCallback add = delegate
+            Post(context, this + ".AddHistory", delegate { userManager.HistoryUsers.Insert(0, user); });
+        }
+
+        /// <summary>
+        /// Change a list of UserManager on the thread of the context (the window's, which shows the
+        /// list), or at once without one; a fault is logged under the name
+        /// </summary>
+        internal static void Post(SynchronizationContext context, string name, Action change)
+        {
+            SendOrPostCallback run = delegate
             {
                 try
                 {
-                    userManager.HistoryUsers.Insert(0, user);
+                    change();
                 }
                 catch (Exception ex)
                 {
-                    Logger.Log.Error(this + ".AddHistory: " + ex.Message);
+                    Logger.Log.Error(name + ": " + ex.Message);
                 }
             };
-            if (context != null) context.Post(add, null);
-            else add(null);
+            if (context != null) context.Post(run, null);
+            else run(null);
         }
         #endregion
 

@@ -146,13 +146,13 @@ namespace Phone.Net
                         user.TimeStart = DateTime.Now;
                         user.State = User.NotifyResult.early;
                         user.CallId = arg.szCallId; 
-                        ChangeQueue(delegate { userManager.AddToListNotExist(userManager.QueueUsers, user); });       // add incoming call
+                        Core.Post(context, this + ". QueueUsers", delegate { userManager.AddToListNotExist(userManager.QueueUsers, user); });       // add incoming call
                     }
                     else
                     {
                         string callId = arg.szCallId;
                         bool terminated = arg.szState == "terminated";
-                        ChangeQueue(delegate
+                        Core.Post(context, this + ". QueueUsers", delegate
                         {
                             // On terminated, subscribers are told the call ended with CallType set to
                             // None before the entry is removed from the queue.
@@ -210,26 +210,6 @@ namespace Phone.Net
                 Logger.Log.Error(this + ". ProfileBlfStateChangedCallback: " + e.Message);
             }
             return 0;
-        }
-
-        /// <summary>
-        /// QueueUsers changes on the thread of the context (as Core.AddHistory changes HistoryUsers)
-        /// </summary>
-        void ChangeQueue(Action change)
-        {
-            SendOrPostCallback run = delegate
-            {
-                try
-                {
-                    change();
-                }
-                catch (Exception e)
-                {
-                    Logger.Log.Error(this + ". ChangeQueue: " + e.Message);
-                }
-            };
-            if (context != null) context.Post(run, null);
-            else run(null);
         }
 
         /// <summary>

@@ -152,7 +152,7 @@ namespace Phone.Net
         {
             get
             {
-                if (string.IsNullOrEmpty(fotoFile) || !File.Exists(fotoFile))
+                if (!File.Exists(fotoFile))
                 {
                     return null;
                 }
@@ -177,7 +177,6 @@ namespace Phone.Net
         internal string FotoFile
         {
             get { return fotoFile; }
-            set { fotoFile = value; }
         }
 
         public void SetFoto(string fileName)

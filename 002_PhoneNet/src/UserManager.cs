@@ -263,7 +263,7 @@ namespace Phone.Net
             baseUsers.Clear();
             try
             {
-                if (string.IsNullOrEmpty(fileName) || !File.Exists(fileName))
+                if (!File.Exists(fileName))
                 {
                     return;
                 }
@@ -279,7 +279,7 @@ namespace Phone.Net
                     user.sipUri = Attribute(node, "sipUri");
                     user.Jid = Attribute(node, "Jid");
                     user.Group = Attribute(node, "Group");
-                    user.FotoFile = Attribute(node, "Foto");
+                    user.SetFoto(Attribute(node, "Foto"));
                     user.EnableP2P = Attribute(node, "EnableP2P") == Convert.ToString(true);
                     user.IsNotifyState = Attribute(node, "IsNotifyState") == Convert.ToString(true);
                     notebook.Add(user);
@@ -332,7 +332,7 @@ namespace Phone.Net
             historyUsers.Clear();
             try
             {
-                if (string.IsNullOrEmpty(fileName) || !File.Exists(fileName))
+                if (!File.Exists(fileName))
                 {
                     return;
                 }
@@ -394,7 +394,7 @@ namespace Phone.Net
             watcherUserList.Clear();
             try
             {
-                if (string.IsNullOrEmpty(fileName) || !File.Exists(fileName))
+                if (!File.Exists(fileName))
                 {
                     return;
                 }

@@ -14,7 +14,6 @@ namespace GenericHid
     {
         public Int16 Usage;
         public Int16 UsagePage;
-        public Int16 InputReportByteLength;
         public Int16 OutputReportByteLength;
         public Int16 FeatureReportByteLength;
     }
@@ -39,7 +38,6 @@ namespace GenericHid
         {
             Capabilities.UsagePage = 0x0B;      // telephony
             Capabilities.Usage = 0x01;          // phone
-            Capabilities.InputReportByteLength = Handset.InputReportByteLength;
             Capabilities.OutputReportByteLength = Handset.OutputReportByteLength;
             Capabilities.FeatureReportByteLength = Handset.FeatureReportByteLength;
             return Capabilities;

@@ -23,7 +23,7 @@ enum { R_OK, R_INVARGS, R_INVHANDLE, R_INVMODE, R_NOTFOUND, R_NOTREADY, R_ALREAD
 enum { M_PHONE_EVENT = 1, M_PROFILE_STATE, M_BLF_STATE, M_BLF_NOTIFY, M_SESSION_INCOMING, M_SESSION_STATE,
        M_CHANNEL_STATE, M_MEDIA_FRAME, M_LAST };
 /* SP_State (the ones the engine acts on) */
-enum { S_USERDATA = 1, S_DIRECTION = 4, S_PICKUPID = 5, S_VIDEOSIZE = 11, S_VIDEOFPS = 13, S_DEFPIXELXFORMAT = 19,
+enum { S_DIRECTION = 4, S_PICKUPID = 5, S_VIDEOSIZE = 11, S_VIDEOFPS = 13, S_DEFPIXELXFORMAT = 19,
        S_WNDHANDLE = 31, S_VIDEOOUTRECT = 32, S_MAX = 129 };
 enum { PS_DISABLED, PS_REGISTERING, PS_REGISTERED, PS_UNREGISTERING, PS_UNREGISTERED };
 enum { SS_TERMINATED, SS_REGISTERING, SS_TRYING, SS_RINGING, SS_PROGRESS, SS_ANSWERED, SS_DTMF };
@@ -63,11 +63,11 @@ enum { K_PHONE = 1, K_PROFILE, K_SESSION, K_CHANNEL, K_WINDOW };
 typedef struct obj { int kind, alive; } obj;
 typedef struct item item;
 typedef struct phone {
-    obj h; int inited, running; void *cb[M_LAST]; int st[S_MAX + 1]; char logdir[512];
+    obj h; int inited, running; void *cb[M_LAST]; int st[S_MAX + 1];
     SP_Codec codecs[8]; int ncodecs; item *queue; pthread_t thread; pthread_cond_t cond;
 } phone;
 typedef struct profile {
-    obj h; phone *ph; SP_SipAccount acc; int status; int st[S_MAX + 1]; char blf[16][64]; int nblf;
+    obj h; phone *ph; SP_SipAccount acc; int status; char blf[16][64]; int nblf;
 } profile;
 typedef struct channel channel;
 typedef struct session {
@@ -76,7 +76,7 @@ typedef struct session {
 } session;
 struct channel {
     obj h; phone *ph; session *se; int type, state, started; int st[S_MAX + 1];
-    int capType, capIndex, capOn, refType, refOn; void *wnd; SP_Variant_RECTF rect; double nextFrame;
+    int capOn, refType, refOn; void *wnd; double nextFrame;
     unsigned frameNo; SP_Codec codec;
 };
 struct item { double due; long seq; int type; void *target; void (*action)(void *); unsigned char args[640]; item *next; };
@@ -115,14 +115,6 @@ static item *post(phone *ph, double delay, int type, void *target, const void *a
 static void later(phone *ph, double delay, void (*action)(void *), void *target) {
     post(ph, delay, 0, target, NULL, 0)->action = action;
 }
-static intptr_t userdata(void *target, int type) {
-    switch (type) {
-    case M_PROFILE_STATE: case M_BLF_STATE: case M_BLF_NOTIFY: return ((profile *)target)->st[S_USERDATA];
-    case M_SESSION_INCOMING: case M_SESSION_STATE: return ((session *)target)->st[S_USERDATA];
-    case M_CHANNEL_STATE: case M_MEDIA_FRAME: return ((channel *)target)->st[S_USERDATA];
-    default: return ((phone *)target)->st[S_USERDATA];
-    }
-}
 static void send_frames(phone *ph);
 static double next_frame_due(phone *ph);
 static void *worker(void *arg) {
@@ -141,9 +133,9 @@ static void *worker(void *arg) {
             item *it = ph->queue; ph->queue = it->next;
             if (it->action) it->action(it->target);
             else if (ph->cb[it->type]) {
-                void *f = ph->cb[it->type]; intptr_t u = userdata(it->target, it->type);
+                void *f = ph->cb[it->type];
                 pthread_mutex_unlock(&mu);
-                ((cb3)f)(it->target, u, it->args);
+                ((cb3)f)(it->target, 0, it->args);
                 pthread_mutex_lock(&mu);
             }
             free(it);
@@ -209,7 +201,7 @@ EXPORT int SP_PhoneSetStateInt(phone *ph, int state, int value) {
 EXPORT int SP_PhoneSetStateStr(phone *ph, int state, const char *value) {
     int r = R_OK;
     pthread_mutex_lock(&mu);
-    if (!valid(ph, K_PHONE)) r = R_INVHANDLE; else copy(ph->logdir, value, sizeof ph->logdir);
+    if (!valid(ph, K_PHONE)) r = R_INVHANDLE;
     pthread_mutex_unlock(&mu);
     return r;
 }
@@ -323,7 +315,6 @@ static channel *new_channel(phone *ph, session *s, int type) {
     channel *c = new_obj(sizeof *c, K_CHANNEL);
     c->ph = ph; c->se = s; c->type = type; c->st[S_VIDEOFPS] = 15;
     c->st[S_VIDEOSIZE] = s && s->st[S_VIDEOSIZE] ? s->st[S_VIDEOSIZE] : 7;
-    c->st[9] = c->st[10] = 256;
     return c;
 }
 /* the first enabled codec of the type by priority, as both ends offer the same table */
@@ -359,7 +350,7 @@ EXPORT int SP_ChannelCapture(channel *c, SP_ChannelDirection *d, int on) {
     else if (!media_ok(c)) r = R_NOTREADY;
     else if (d->iIndex != 0 || (c->type == MCT_AUDIO ? d->iType != MST_MICROPHONE
              : d->iType != MST_CAMERA && d->iType != MST_SCREEN && d->iType != MST_FILEREADER)) r = R_NOMEDIADEVICE;
-    else { c->capType = d->iType; c->capIndex = d->iIndex; c->capOn = on; }
+    else c->capOn = on;
     pthread_mutex_unlock(&mu);
     return r;
 }
@@ -408,13 +399,6 @@ EXPORT int SP_ChannelSetStateInt(channel *c, int state, int value) {
 EXPORT int SP_ChannelGetStateInt(channel *c, int state, int *value) {
     pthread_mutex_lock(&mu); int r = get_int(c, K_CHANNEL, c ? c->st : NULL, state, value); pthread_mutex_unlock(&mu); return r;
 }
-EXPORT int SP_ChannelSetStatePtr(channel *c, int state, void *value) {
-    int r = R_OK;
-    pthread_mutex_lock(&mu);
-    if (!chan(c)) r = R_INVHANDLE; else if (state != S_WNDHANDLE) r = R_INVARGS; else c->wnd = value;
-    pthread_mutex_unlock(&mu);
-    return r;
-}
 EXPORT int SP_ChannelGetStatePtr(channel *c, int state, void **value) {
     int r = R_OK;
     pthread_mutex_lock(&mu);
@@ -425,7 +409,7 @@ EXPORT int SP_ChannelGetStatePtr(channel *c, int state, void **value) {
 EXPORT int SP_ChannelSetState(channel *c, int state, SP_Variant_RECTF *v) {
     int r = R_OK;
     pthread_mutex_lock(&mu);
-    if (!chan(c)) r = R_INVHANDLE; else if (state != S_VIDEOOUTRECT || !v || v->type != 6) r = R_INVARGS; else c->rect = *v;
+    if (!chan(c)) r = R_INVHANDLE; else if (state != S_VIDEOOUTRECT || !v || v->type != 6) r = R_INVARGS;
     pthread_mutex_unlock(&mu);
     return r;
 }
@@ -437,7 +421,7 @@ EXPORT int SP_PhoneCaptureDevice(phone *ph, SP_ChannelDirection *d, channel **pc
     else if (d->iIndex != 0 || (d->iType != MST_CAMERA && d->iType != MST_MICROPHONE)) r = R_NOMEDIADEVICE;
     else {
         channel *c = new_channel(ph, NULL, d->iType == MST_CAMERA ? MCT_VIDEO : MCT_AUDIO);
-        c->capType = d->iType; c->capOn = 1; c->state = MCS_READY; *pc = c;
+        c->capOn = 1; c->state = MCS_READY; *pc = c;
     }
     pthread_mutex_unlock(&mu);
     return r;
@@ -478,9 +462,9 @@ static void send_frames(phone *ph) {
         unsigned char *data = malloc((size_t)f.size), shade = (unsigned char)(c->frameNo++ * 8);
         for (int k = 0; k < f.size; k++) data[k] = (unsigned char)(shade + k / f.format.pitch);
         f.data = data;
-        void *cb = ph->cb[M_MEDIA_FRAME]; intptr_t u = c->st[S_USERDATA];
+        void *cb = ph->cb[M_MEDIA_FRAME];
         pthread_mutex_unlock(&mu);
-        ((cb3)cb)(c, u, &f);
+        ((cb3)cb)(c, 0, &f);
         pthread_mutex_lock(&mu);
         free(data);
         return;

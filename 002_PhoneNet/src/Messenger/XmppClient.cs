@@ -109,7 +109,7 @@ namespace Messenger
             server = null;
             if (!string.IsNullOrEmpty(jid))
             {
-                string bare = jid.Split('/')[0];
+                string bare = BareJid(jid);
                 int at = bare.IndexOf('@');
                 if (at < 0)
                 {
