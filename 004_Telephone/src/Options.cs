@@ -2,7 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Data;
-using System.Windows.Media;
 
 namespace Telephone
 {
@@ -31,21 +30,7 @@ namespace Telephone
         /// Walks the logical tree, which holds the content of every tab of a TabControl, also the
         /// tabs that were never shown (ConfigWindow).
         /// </summary>
-        public static void ApplyChangeProperty(Grid grid)
-        {
-            ApplyLogical(grid);
-        }
-
-        /// <summary>
-        /// Walks the visual tree of a shown grid, which also holds the elements made by templates
-        /// (EditUserWindow).
-        /// </summary>
-        public static void ApplyChangeProperty1(Grid grid)
-        {
-            ApplyVisual(grid);
-        }
-
-        static void ApplyLogical(DependencyObject element)
+        public static void ApplyChangeProperty(DependencyObject element)
         {
             UpdateSource(element);
             foreach (object child in LogicalTreeHelper.GetChildren(element))
@@ -53,19 +38,17 @@ namespace Telephone
                 DependencyObject d = child as DependencyObject;
                 if (d != null)
                 {
-                    ApplyLogical(d);
+                    ApplyChangeProperty(d);
                 }
             }
         }
 
-        static void ApplyVisual(DependencyObject element)
+        /// <summary>
+        /// The same for EditUserWindow, whose bound fields are children of the grid itself.
+        /// </summary>
+        public static void ApplyChangeProperty1(Grid grid)
         {
-            UpdateSource(element);
-            int count = VisualTreeHelper.GetChildrenCount(element);
-            for (int i = 0; i < count; i++)
-            {
-                ApplyVisual(VisualTreeHelper.GetChild(element, i));
-            }
+            ApplyChangeProperty(grid);
         }
 
         /// <summary>
