@@ -233,6 +233,12 @@ namespace Tests
             Wait(() => ChannelState(b.ActiveSession.AudioChannel, Library.SP_State.SP_S_MAGICAUDIO) == 8000, "sound rate step");
             Assert.Equal(1, b.Config.CurrentSoundRate);
             Wait(() => bEvents.Has("state SP_SS_DTMF"), "dtmf state");
+
+            // at the last rate a plus stays there, so a minus steps down to the one below it
+            b.Config.CurrentSoundRate = 6;
+            a.SendSmartCommand(Lexem.soundRate_plus);
+            a.SendSmartCommand(Lexem.soundRate_minus);
+            Wait(() => ChannelState(b.ActiveSession.AudioChannel, Library.SP_State.SP_S_MAGICAUDIO) == 24000, "sound rate below the last");
         }
 
         [Fact]

@@ -264,6 +264,22 @@ namespace Tests
             // The settings window changes a priority: only then is the codec sent.
             config.AudioCodecs[1].Priority = 5;
             Assert.True(config.AudioCodecs[1].isModif);
+
+            // LoadStd reads a file into this Config: G711A is updated, GSM, which the file lacks, stays.
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<configuration><SP_MCT_AUDIO><codec CodecType=\"SP_CT_G711A\" Enable=\"True\" Priority=\"0\" /></SP_MCT_AUDIO></configuration>");
+            typeof(ConfigManager).GetMethod("GetCodecs", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { config, doc, Library.SP_MediaChannelType.SP_MCT_AUDIO });
+            Assert.Equal(new[] { Library.SP_CodecType.SP_CT_G711A, Library.SP_CodecType.SP_CT_GSM }, config.AudioCodecs.Select(c => c.CodecType).ToArray());
+            Assert.True(config.AudioCodecs[0].Enable);
+        }
+
+        [Fact]
+        public void TryParseUri_StripsTheSchemeWhereverItStands()
+        {
+            string number, domain;
+            Assert.True(Library.TryParseUri("<sip:101@pbx>", out number, out domain));
+            Assert.Equal("101", number);
+            Assert.Equal("pbx>", domain);
         }
 
         static Library.SP_Codec EngineCodec(Library.SP_CodecType type, Library.SP_MediaChannelType channel, bool enabled, int priority)

@@ -217,7 +217,7 @@ namespace Phone.Net
                 if(result == Library.SP_Result.SP_R_OK)
                 {
                     isCapture = true;
-                    IsCapture = true;                    
+                    IsCapture = Enable;                    
                     Logger.Log.Info("Channel Capture " + Type + ": " + Library.SP_ResultToString(result) + ". " + Info());
                 }
                 else
@@ -258,7 +258,7 @@ namespace Phone.Net
                 if (result == Library.SP_Result.SP_R_OK)
                 {
                     isRefer = true;
-                    IsRefer = true;
+                    IsRefer = Enable;
                     Logger.Log.Info("Channel Refer " + Type + ": " + Library.SP_ResultToString(result) + ". " + Info());
                 }
                 else

@@ -453,9 +453,8 @@ namespace Phone.Net
                     {
                         codes = config.VideoCodecs;
                     }
-                    // After Clear the lookup loop never finds a match, so every stored codec goes
-                    // through the Add branch and list order comes only from the file and the sort.
-                    codes.Clear();
+                    // Codecs already in the list (the engine's, when LoadStd reads into the current
+                    // Config) are updated from the file and kept when the file lacks them.
 
                     XmlNodeList Nodes = Node.SelectNodes("codec");
                     if (Nodes != null)

@@ -422,15 +422,7 @@ namespace Phone.Net
 
                 if (args.iState == Library.SP_ProfileStatus.SP_PS_REGISTERED)
                 {
-                    if (Subscribe.UserManager != null)
-                    {
-                        // Stop took the watched contacts off without resend: the new registration watches them again
-                        foreach (User user in Subscribe.UserManager.BaseUsers.ToList())
-                        {
-                            if (!user.IncludeToBLF) user.ReSendSubscribe = true;
-                        }
-                        Subscribe.Start();
-                    }
+                    if (Subscribe.UserManager != null) Subscribe.Start();
                 }
                 else if (args.iState != Library.SP_ProfileStatus.SP_PS_REGISTERING)
                 {

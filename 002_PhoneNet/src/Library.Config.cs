@@ -151,17 +151,16 @@ namespace Phone.Net
                         number = arr[0].Trim();
                         domain = arr[1];
 
-                        // The prefix is found anywhere in the number, but the first four
-                        // characters are always removed. A number like "x sip:1" therefore loses
-                        // "x si" instead of the prefix.
+                        // The prefix is found anywhere in the number, and it is removed with
+                        // everything before it. A number like "<sip:1" therefore gives "1".
                         int sip = number.IndexOf("sip:");
                         if (sip >= 0)
                         {
                             // The check below always holds, so Substring never throws here.
-                            int length = number.Length - 4;
-                            if (length + 4 <= number.Length)
+                            int length = number.Length - sip - 4;
+                            if (length + sip + 4 <= number.Length)
                             {
-                                number = number.Substring(4, length);
+                                number = number.Substring(sip + 4, length);
                             }
                         }
 

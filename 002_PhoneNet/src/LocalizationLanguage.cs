@@ -85,30 +85,31 @@ namespace Phone.Net
 
                     if (key == p1)
                     {
-                        // Quoted form: only the characters between double quotes are kept. For
-                        // example, labelLogin = "Логин"; yields Логин, and the trailing ; is
-                        // outside the quotes and dropped.
+                        // Quoted form: only the characters between quotes of the kind that comes
+                        // first, double or single, are kept. For example, labelLogin = "Логин";
+                        // yields Логин, and the trailing ; is outside the quotes and dropped.
                         if (param[1].Contains("\"") || param[1].Contains("'"))
                         {
                             string res = "";
                             bool flg = false;
                             int lastSymb = 0;
+                            char quote = param[1][param[1].IndexOfAny(new[] { '\"', '\'' })];
 
                             // flg is true while inside a quoted run, and lastSymb holds the index
                             // of the opening quote. Checking lastSymb != j keeps the opening quote
                             // itself out of the result and keeps it from closing the run at once.
                             for (int j = 0; j < param[1].Length; j++)
                             {
-                                if (param[1][j] == '\"' && flg == false)
+                                if (param[1][j] == quote && flg == false)
                                 {
                                     flg = true;
                                     lastSymb = j;
                                 }
 
-                                // A second double quote ends the run. Any later pair of quotes
+                                // A second quote ends the run. Any later pair of quotes
                                 // opens a new run, and its text is appended to res as well.
                                 if (lastSymb != j)
-                                    if (flg && param[1][j] == '\"') // если встретили вторую кавычку 
+                                    if (flg && param[1][j] == quote) // если встретили вторую кавычку 
                                     {
                                         flg = false;
                                     }

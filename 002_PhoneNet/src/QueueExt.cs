@@ -199,7 +199,7 @@ namespace Phone.Net
 		private bool TryGetCell(Item item, out Cell result)
 		{
 			Cell cell = first;
-			while (cell != null && !cell.Item.Equals(item))
+			while (cell != null && !Equals(cell.Item, item))
 				cell = cell.next;
 			result = cell;
 			return (cell != null);

@@ -214,7 +214,7 @@ namespace Phone.Net
                             }
                             else
                             {
-                                core.Config.CurrentSoundRate = 0;
+                                core.Config.CurrentSoundRate = SoundRateValues.Length - 1;
                             }
                         }
 

@@ -312,11 +312,11 @@ namespace Phone.Net
         {
             if (active == true && !isDispose)
             {
-                // Each user is removed with resend false, while active is still true, because
-                // DeleteContact does nothing when inactive.
+                // Each user is removed with resend true, so a later Start adds it again, while
+                // active is still true, because DeleteContact does nothing when inactive.
                 for (int i = 0; i < userManager.BaseUsers.Count; i++)
                 {
-                    DeleteContact(userManager.BaseUsers[i], false);
+                    DeleteContact(userManager.BaseUsers[i], true);
                 }
                 active = false;
                 Logger.Log.Debug(this + ". Stop");
