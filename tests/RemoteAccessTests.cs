@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Net;
 using System.Net.Security;
@@ -82,27 +83,11 @@ namespace Tests
         }
 
         [Fact]
-        public void GetAccess_ReplyWithoutRoot_RaisesNothing()
+        public void GetAccess_ReplyWithoutRoot_RaisesFailure()
         {
-            // A listener of the test's own answers one request with a page that has no Root element.
             var listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            X509Certificate2 certificate = server.Certificate();
-            Task served = Task.Run(() =>
-            {
-                using (TcpClient client = listener.AcceptTcpClient())
-                using (var ssl = new SslStream(client.GetStream()))
-                {
-                    ssl.AuthenticateAsServer(certificate);
-                    var reader = new StreamReader(ssl, Encoding.ASCII);
-                    while (!String.IsNullOrEmpty(reader.ReadLine())) { }
-                    byte[] body = Encoding.UTF8.GetBytes("<html><body>Service unavailable</body></html>");
-                    byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/html\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
-                    ssl.Write(head);
-                    ssl.Write(body);
-                    ssl.Flush();
-                }
-            });
+            Task served = Serve(listener, server.Certificate(), 1, "<html><body>Service unavailable</body></html>", new List<string>());
             try
             {
                 UserAccess access = NewAccess("localhost:" + ((IPEndPoint)listener.LocalEndpoint).Port, ProvisioningServer.Login);
@@ -110,12 +95,96 @@ namespace Tests
                 access.GetAccess();
 
                 Assert.True(served.Wait(15000));
-                Assert.False(raised.Wait(2000));
+                Assert.True(raised.Wait(15000));
+                Assert.False(succes);
+                Assert.Equal("no answer", result);
             }
             finally
             {
                 listener.Stop();
             }
+        }
+
+        [Fact]
+        public void GetAccess_TwiceCloseTogether_SendsEachLogin()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var lines = new List<string>();
+            Task served = Serve(listener, server.Certificate(), 2, "", lines);
+            try
+            {
+                UserAccess access = NewAccess("localhost:" + ((IPEndPoint)listener.LocalEndpoint).Port, ProvisioningServer.Login);
+
+                access.GetAccess();
+                access.Web_login = "bob";
+                access.GetAccess();
+
+                Assert.True(served.Wait(15000));
+                Assert.Contains(lines, l => l.Contains("?u=anna&"));
+                Assert.Contains(lines, l => l.Contains("?u=bob&"));
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void GetAccess_WithProxy_GoesThroughTheProxyAddress()
+        {
+            var proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            var lines = new List<string>();
+            Task served = Serve(proxy, null, 1, "", lines);
+            try
+            {
+                // Mono never sends requests to localhost through a proxy: the host is one only the proxy could reach.
+                UserAccess access = NewAccess("provisioning.invalid:8443", ProvisioningServer.Login);
+                access.enableProxy = true;
+                access.proxy_address = "localhost:" + ((IPEndPoint)proxy.LocalEndpoint).Port;
+
+                access.GetAccess();
+
+                Assert.True(served.Wait(15000));
+                Assert.StartsWith("CONNECT provisioning.invalid:8443 ", lines[0]);
+                Assert.True(raised.Wait(15000));
+                Assert.False(succes);
+            }
+            finally
+            {
+                proxy.Stop();
+            }
+        }
+
+        // A listener of the test's own: answers count connections in turn with body (over TLS when a
+        // certificate is given) and keeps the first line of each request.
+        static Task Serve(TcpListener listener, X509Certificate2 certificate, int count, string body, List<string> lines)
+        {
+            return Task.Run(() =>
+            {
+                for (int i = 0; i < count; i++)
+                {
+                    using (TcpClient client = listener.AcceptTcpClient())
+                    {
+                        Stream stream = client.GetStream();
+                        if (certificate != null)
+                        {
+                            var ssl = new SslStream(stream);
+                            ssl.AuthenticateAsServer(certificate);
+                            stream = ssl;
+                        }
+                        var reader = new StreamReader(stream, Encoding.ASCII);
+                        lock (lines) lines.Add(reader.ReadLine());
+                        while (!String.IsNullOrEmpty(reader.ReadLine())) { }
+                        byte[] data = Encoding.UTF8.GetBytes(body);
+                        byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/xml\r\nContent-Length: " + data.Length + "\r\nConnection: close\r\n\r\n");
+                        stream.Write(head, 0, head.Length);
+                        stream.Write(data, 0, data.Length);
+                        stream.Flush();
+                    }
+                }
+            });
         }
     }
 }

@@ -32,7 +32,7 @@ namespace RemoteAccess
 		public string proxy_address { get; set; }
 
 		private string request;
-		private void DoSendRequest()
+		private void DoSendRequest(string request)
 		{
 			if (!String.IsNullOrEmpty(request))
 			{
@@ -58,8 +58,12 @@ namespace RemoteAccess
 					}
 					else
 					{
-						// Uses the default proxy with these credentials; proxy_address and
-						// enableProxyAutorization are not read here.
+						// Uses proxy_address, or the default proxy when it is empty, with these
+						// credentials; enableProxyAutorization is not read here.
+						if (!String.IsNullOrEmpty(proxy_address))
+						{
+							webrequest.Proxy = new WebProxy(proxy_address);
+						}
 						webrequest.Proxy.Credentials = new NetworkCredential(proxy_username, prox_password); 
 					}
 
@@ -74,8 +78,8 @@ namespace RemoteAccess
 						using (StreamReader receiveStream = new StreamReader(response.GetResponseStream(), Encoding.UTF8))
 						{
 							String answerStr = receiveStream.ReadToEnd();
-							// If the reply holds no parseable Root document, no event is raised
-							// and the caller hears nothing.
+							// If the reply holds no parseable Root document, the caller hears
+							// "no answer" below.
 							answer = XmlCreate(answerStr);
 							if (answer != null)
 							{
@@ -83,8 +87,8 @@ namespace RemoteAccess
 								{
 									OnRequestComplite(answer, "downloaded complite");
 								}
+								return;
 							}
-							return;
 						}
 					}
 
@@ -126,12 +130,12 @@ namespace RemoteAccess
 		{
 			bool res = false;
 
-			// Each call overwrites the shared field, so overlapping calls can send the newer URL
-			// twice.
+			// Each thread is handed the URL of its own call, so overlapping calls send each URL
+			// once.
 			this.request = request;
 			if (!String.IsNullOrEmpty(this.request))
 			{
-				Thread thread = new Thread(DoSendRequest);
+				Thread thread = new Thread(() => DoSendRequest(request));
 				thread.Start();
 
 				res = true;
