@@ -15,7 +15,7 @@ namespace Telephone
 
         public static readonly System.Windows.DependencyProperty FontSizeCoefficientProperty =
           System.Windows.DependencyProperty.Register(
-                "FontSizeFactor",
+                "FontSizeCoefficient",
                 typeof(double), typeof(KeyPadDigitalControl), new PropertyMetadata(defaultCoefficient));
 
         public double FontSizeCoefficient

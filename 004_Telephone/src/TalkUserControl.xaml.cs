@@ -170,11 +170,13 @@ namespace Telephone
         }
 
         /// <summary>
-        /// Only sets the flag; subscriptions and the window are left as they are.
+        /// Sets the flag and stops listening for the client's subscription requests; the window is
+        /// left as it is.
         /// </summary>
         public void Close()
         {
             isClose = true;
+            xmppClient.OnUserSubscribeRequest -= new XmppClient.UserSubscribeRequestHandler(xmppClient_OnUserSubscribeRequest);
         }
 
         /// <summary>
