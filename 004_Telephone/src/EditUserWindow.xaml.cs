@@ -11,7 +11,7 @@ namespace Telephone
     /// </summary>
     public partial class EditUserWindow : Window
     {
-        private string infoDelete = "Вы точно хотите удалить абонента {0} из своего списка контактов?";
+        private string infoDelete = "Вы точно хотите удалить абонента из своего списка контактов?";
         private User user;
         private bool isNewUser;
         UserManager userManager;
@@ -76,6 +76,8 @@ namespace Telephone
                 // Notebook again.
                 isNewUser = false;
             }
+            // An existing entry opened without a user has nothing to save.
+            if (user == null) return;
 
             // With BLF checked, the contact is added to BaseUsers only if its SipNumber is not
             // already there. ReSendSubscribe is set. Unchecking drops the presence subscription
@@ -111,7 +113,7 @@ namespace Telephone
         {
 
             // Only Yes deletes and closes the dialog with a false result. No leaves it open.
-            if (System.Windows.MessageBox.Show(infoDelete + " '"+ user.Name +"'?", LocalizationLanguage.L.MessageHeader_Question, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
+            if (System.Windows.MessageBox.Show(infoDelete + " '"+ user.Name +"'", LocalizationLanguage.L.MessageHeader_Question, MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
             {
                 phone.Subscribe.DeleteContact(user, false);
                 userManager.DeleteFromList(userManager.BaseUsers, user);

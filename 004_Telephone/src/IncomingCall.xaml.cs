@@ -36,6 +36,10 @@ namespace Telephone
             get { return (Session)this.GetValue(CallProperty); }
             set
             {
+                if (Call != null)
+                {
+                    Call.PropertyChanged -= new System.ComponentModel.PropertyChangedEventHandler(Call_PropertyChanged);
+                }
                 this.SetValue(CallProperty, value);
                 if (Call != null)
                 {

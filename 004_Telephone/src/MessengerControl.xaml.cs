@@ -23,6 +23,10 @@ namespace Telephone
             get { return client; }
             set 
             { 
+                if (client != null)
+                {
+                    client.OnMessageReceive -= new XmppClient.MessageReceiveHandler(client_OnMessageReceive);
+                }
                 client = value;
                 Init();
             }

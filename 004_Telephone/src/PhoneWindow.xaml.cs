@@ -171,7 +171,7 @@ namespace Telephone
 
             Title = "Телефон";
             Version ver = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version;
-            labelVersion.Content = "beta " + ver.Revision.ToString() + "." + ver.Minor.ToString() + "." + ver.Build.ToString() + " (R)";
+            labelVersion.Content = "beta " + ver.Major.ToString() + "." + ver.Minor.ToString() + "." + ver.Build.ToString() + " (R)";
 
             // These dispatcher delegates are created once and reused for every BeginInvoke, so
             // frames and events do not allocate a new delegate each time.

@@ -217,10 +217,11 @@ namespace Telephone
 
                 PresentationSource source1 = System.Windows.Interop.HwndSource.FromHwnd(desktopWnd);
 
-                System.Drawing.Graphics formGraphics = System.Drawing.Graphics.FromHwnd(desktopWnd);
-
-                DesktopDpiX = formGraphics.DpiX;
-                DesktopDpiY = formGraphics.DpiY;
+                using (System.Drawing.Graphics formGraphics = System.Drawing.Graphics.FromHwnd(desktopWnd))
+                {
+                    DesktopDpiX = formGraphics.DpiX;
+                    DesktopDpiY = formGraphics.DpiY;
+                }
             }
             catch (Exception ex)
             {

@@ -122,6 +122,11 @@ namespace Telephone
                 SetLanguage();
             }
 
+            if (session != null)
+            {
+                session.PropertyChanged -= new PropertyChangedEventHandler(session_PropertyChanged);
+            }
+
             session = Session;
 
             if (session != null)
@@ -137,9 +142,11 @@ namespace Telephone
             textBoxName.Text = null;
             textBoxNumber.Text = null;
 
-            session.ValueSendDTMF = 0;
-            session.FinishSendTDMF = false;
-
+            if (session != null)
+            {
+                session.ValueSendDTMF = 0;
+                session.FinishSendTDMF = false;
+            }
 
             // The progress bar binds its Value to the session's ValueSendDTMF. Maximum stays 1
             // until a number is sent.
