@@ -54,8 +54,7 @@ namespace Phone.Net
         }
 
         /// <summary>
-        /// Falls back to defValue when the element or its "value" is missing. A present but
-        /// non-numeric value makes TryParse write 0 into val, so "abc" gives 0, not defValue.
+        /// Falls back to defValue when the element or its "value" is missing or not a number.
         /// </summary>
         public static int GetValueInt(XmlNode root, string Name, int defValue)
         {
@@ -72,14 +71,17 @@ namespace Phone.Net
             }
             if (!string.IsNullOrEmpty(ret))
             {
-                int.TryParse(ret, out val);
+                if (!int.TryParse(ret, out val))
+                {
+                    val = defValue;
+                }
             }
             return val;
         }
 
         /// <summary>
-        /// Any value outside min..max, including the 0 from an unparsable string, is replaced by
-        /// defValue; with min 1, max 30, default 15, a stored 45 yields 15.
+        /// Any value outside min..max is replaced by defValue; with min 1, max 30, default 15, a
+        /// stored 45 yields 15.
         /// </summary>
         public static int GetValueInt(XmlNode root, string Name, int defValue, int min, int max)
         {
@@ -462,9 +464,9 @@ namespace Phone.Net
                         for (int index_node = 0; index_node < Nodes.Count; index_node++)
                         {
                             int index_codec = 0;
-                            // A codec element without CodecType, Enable or Priority throws here
-                            // and the catch stops reading the remaining codecs.
-                            string typeCodec = Nodes[index_node].Attributes["CodecType"].Value;
+                            // A codec element without CodecType is skipped; a missing Enable or
+                            // Priority reads like an unparsable one.
+                            string typeCodec = Nodes[index_node].Attributes["CodecType"]?.Value;
                             while ((index_codec < codes.Count) && (typeCodec != codes[index_codec].CodecType.ToString())) 
                             { index_codec++; }
                             if (index_codec<codes.Count)
@@ -472,24 +474,26 @@ namespace Phone.Net
                                 bool enable = true;
                                 // An unparsable Enable makes TryParse set false, not the initial
                                 // true; an unparsable Priority gives 0.
-                                bool.TryParse(Nodes[index_node].Attributes["Enable"].Value, out enable);
+                                bool.TryParse(Nodes[index_node].Attributes["Enable"]?.Value, out enable);
                                 int priority = 0;
-                                int.TryParse(Nodes[index_node].Attributes["Priority"].Value, out priority);
+                                int.TryParse(Nodes[index_node].Attributes["Priority"]?.Value, out priority);
                                 codes[index_codec].Enable = enable;
                                 codes[index_codec].Priority = priority;
                             }
                             else 
                             {
                                 bool enable = true;
-                                bool.TryParse(Nodes[index_node].Attributes["Enable"].Value, out enable);
+                                bool.TryParse(Nodes[index_node].Attributes["Enable"]?.Value, out enable);
                                 int priority = 0;
-                                int.TryParse(Nodes[index_node].Attributes["Priority"].Value, out priority);
+                                int.TryParse(Nodes[index_node].Attributes["Priority"]?.Value, out priority);
                                     
-                                // An unknown codec name makes Enum.Parse throw, ending the codec
-                                // load for this channel at that point.
-                                SP_CodecType type = (SP_CodecType)Enum.Parse(typeof(SP_CodecType), typeCodec);
-                                Codec code = new Codec(ChannelType, type, enable, priority, true);
-                                codes.Add(code);
+                                // A codec with an unknown name is skipped.
+                                SP_CodecType type;
+                                if (Enum.TryParse(typeCodec, out type))
+                                {
+                                    Codec code = new Codec(ChannelType, type, enable, priority, true);
+                                    codes.Add(code);
+                                }
                             }
                         }
                         // Priority order is restored by sorting after all entries are read.
@@ -535,9 +539,10 @@ namespace Phone.Net
         private static void GetProviders(Configuration result, XmlDocument doc)
         {
             XmlNode xNodeProviders = doc.SelectSingleNode("configuration/providers");
-            // Providers are cleared even when the file has no providers section, leaving an empty
-            // list.
+            // Providers and the selected one are cleared even when the file has no providers
+            // section, leaving an empty list.
             result.Providers.Clear();
+            result.SelectProvider = null;
             if (xNodeProviders != null)
             {
                 XmlNodeList xNodeProvider = xNodeProviders.SelectNodes("provider");

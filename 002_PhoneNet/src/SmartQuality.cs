@@ -436,8 +436,8 @@ namespace Phone.Net
 
         /// <summary>
         /// Returns the index i where BitrateValues[i] &lt;= value &lt; BitrateValues[i+1]. For
-        /// example, 600000 gives 2 (512000 to 640000). Values below 128000, or at or above 8192000,
-        /// give -1.
+        /// example, 600000 gives 2 (512000 to 640000). Values below 128000 give -1, values at or
+        /// above 8192000 the last index.
         /// </summary>
         private int GetBitrate(int value)
         {
@@ -450,6 +450,10 @@ namespace Phone.Net
                 {
                     rez = i-1;
                 }
+            }
+            if (value >= BitrateValues[BitrateValues.Length - 1])
+            {
+                rez = BitrateValues.Length - 1;
             }
 
             return rez;
@@ -481,7 +485,7 @@ namespace Phone.Net
             lastBitrate = GetBitrate(config.VideoBitrate);
             lastBitrateF = config.VideoBitrate;
 
-            // Bitrates outside the table are treated as index 0.
+            // Bitrates below the table are treated as index 0.
             if (lastBitrate < 0)
             {
                 lastBitrate = 0;
