@@ -377,12 +377,9 @@ namespace CX300Phone
             lock (lockObject_)
             {
                 Logger.Log("WriteLine:" + index.ToString() + "," + txt);
-                // The result of this call is discarded; only the next line produces the bytes that
-                // are sent.
-                UTF8Encoding.Unicode.GetChars(UTF8Encoding.UTF8.GetBytes(txt));
                 // Text goes to the device as UTF-16 little-endian, two bytes per character, so
                 // "12:05" becomes 10 bytes.
-                byte[] textBytes = UTF8Encoding.Unicode.GetBytes(txt);
+                byte[] textBytes = Encoding.Unicode.GetBytes(txt);
                 byte[] buffer = new byte[18];
 
                 byte[] header = new byte[3];

@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The CX300 handset (jobs 55, 56) through the GenericHid stand-in: the test plays PhoneWindow's
+    /// The CX300 handset through the GenericHid stand-in: the test plays PhoneWindow's
     /// part (IPhone), feeds input reports into CX300_HID_INPUT and reads CX300_HID_OUTPUT.
     /// </summary>
     public class CX300Tests
