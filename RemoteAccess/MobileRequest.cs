@@ -31,7 +31,6 @@ namespace RemoteAccess
 		public string prox_password { get; set; }
 		public string proxy_address { get; set; }
 
-		private string request;
 		private void DoSendRequest(string request)
 		{
 			if (!String.IsNullOrEmpty(request))
@@ -132,8 +131,7 @@ namespace RemoteAccess
 
 			// Each thread is handed the URL of its own call, so overlapping calls send each URL
 			// once.
-			this.request = request;
-			if (!String.IsNullOrEmpty(this.request))
+			if (!String.IsNullOrEmpty(request))
 			{
 				Thread thread = new Thread(() => DoSendRequest(request));
 				thread.Start();

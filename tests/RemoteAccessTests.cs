@@ -14,7 +14,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Web provisioning (job 4): UserAccess.GetAccess against the provisioning stand-in. The error
+    /// Web provisioning: UserAccess.GetAccess against the provisioning stand-in. The error
     /// reply (Root/Errors) is not tested: ParseErrorData calls Logger.ShowError, which Mono cannot
     /// compile.
     /// </summary>
