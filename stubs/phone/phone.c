@@ -1,5 +1,5 @@
 /*
- * Stand-in for phone.dll, the native SIP/RTP/video engine that Phone.Net (002_PhoneNet/src/Library*.cs)
+ * Stand-in for phone.dll, the native SIP/RTP/video engine that Phone.Net (Phone.Net/Library*.cs)
  * calls through [DllImport("phone.dll")]. The real engine can't be had here; this plain C file does its
  * part for the callers and tests: handles, stored states, callbacks from its own thread per phone, SIP
  * registration of profiles, an in-process network between the profiles of this process (any other number
