@@ -72,8 +72,7 @@ namespace Phone.Net
                         // only, so server must be an IPv4 endpoint.
                         socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                     }
-                    Byte[] m = msg.Encode();
-                    socket.SendTo(m, server);
+                    socket.SendTo(msg.Encode(), server);
                 }
                 catch (Exception e)
                 {

@@ -76,8 +76,7 @@ namespace Phone.Net
         /// </summary>
         public string Info()
         {
-            string channelInfo= string.Format(" Name : '{0}' Id : {1}; type = {2}; state = {3}; Direction = {4}", Name, Id, Type, State, Direction);
-            return channelInfo;
+            return string.Format(" Name : '{0}' Id : {1}; type = {2}; state = {3}; Direction = {4}", Name, Id, Type, State, Direction);
         }
 
         #endregion        
@@ -158,10 +157,10 @@ namespace Phone.Net
                         Logger.Log.Error("Set video channel property VIDEOFPS error " + result);
                     }
 
-                    // H263 is limited to the lower resolutions. An index above 5 is replaced with
+                    // H263 is limited to the lower resolutions. An index above 16CIF is replaced with
                     // the entry at position 2 of the resolutions list, and this writes back into
                     // the shared configuration, so later channels see the reduced value too.
-                    if (CodecType == Library.SP_CodecType.SP_CT_H263 && config.CurrentVideoResolution.Index > 5)
+                    if (CodecType == Library.SP_CodecType.SP_CT_H263 && config.CurrentVideoResolution.Index > (int)Library.SP_VideoSize.SP_VS_16CIF)
                     {
                         config.CurrentVideoResolution = config.VideoResolutionsList[2];
                     }
@@ -413,9 +412,8 @@ namespace Phone.Net
 
             if (Id != IntPtr.Zero && State != Library.SP_MediaChannelStatus.SP_MCS_DESTROYED && State != Library.SP_MediaChannelStatus.SP_MCS_CREATED)
             {
-                // Converting a bool to bool changes nothing. The value sent is 1 to mute sending
-                // and 0 to unmute.
-                bool mute = Convert.ToBoolean(enable);
+                // The value sent is 1 to mute sending and 0 to unmute.
+                bool mute = enable;
                 Library.SP_Result result = Library.ChannelSetState(Id, Library.SP_State.SP_S_SENDMUTE, Convert.ToInt32(mute));
                 if (result == Library.SP_Result.SP_R_OK)
                 {
@@ -439,7 +437,7 @@ namespace Phone.Net
 
             if (Id != IntPtr.Zero && State != Library.SP_MediaChannelStatus.SP_MCS_DESTROYED && State != Library.SP_MediaChannelStatus.SP_MCS_CREATED)
             {
-                bool mute = Convert.ToBoolean(enable);
+                bool mute = enable;
                 // RECVMUTE mutes the received audio, meaning the speaker side. True sends 1.
                 Library.SP_Result result = Library.ChannelSetState(Id, Library.SP_State.SP_S_RECVMUTE, Convert.ToInt32(mute));
                 if (result == Library.SP_Result.SP_R_OK)
@@ -468,7 +466,7 @@ namespace Phone.Net
                 // Maps the 0..100 slider onto 0..MaxSoundValueIn with integer division, so 50
                 // gives 50*512/100 = 256 and 100 gives 512. Values outside 0..100 are passed
                 // through scaled and unclamped.
-                int val = (int)(value * MaxSoundValueIn / 100);
+                int val = value * MaxSoundValueIn / 100;
                 Library.SP_Result result = Library.ChannelSetState(Id, Library.SP_State.SP_S_RECVOL, val);
                 if (result == Library.SP_Result.SP_R_OK)
                 {
@@ -493,7 +491,7 @@ namespace Phone.Net
             {
                 // Same scaling as incoming volume: 75 gives 75*512/100 = 384, and 1 gives 5
                 // because the fraction is truncated.
-                int val = (int)(value * MaxSoundValueOut / 100);
+                int val = value * MaxSoundValueOut / 100;
                 Library.SP_Result result = Library.ChannelSetState(Id, Library.SP_State.SP_S_SNDVOL, val);
                 if (result == Library.SP_Result.SP_R_OK)
                 {

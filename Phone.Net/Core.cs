@@ -1186,7 +1186,7 @@ namespace Phone.Net
         /// <summary>
         /// Play the sound file (looped) or stop it
         /// </summary>
-        public void PlayRingtone(string fileName, bool b)
+        public void PlayRingtone(string fileName, bool play)
         {
             try
             {
@@ -1195,7 +1195,7 @@ namespace Phone.Net
                     ringPlayer.Stop();
                     ringPlayer = null;
                 }
-                if (b && !String.IsNullOrEmpty(fileName))
+                if (play && !String.IsNullOrEmpty(fileName))
                 {
                     ringPlayer = new SoundPlayer(fileName);
                     ringPlayer.PlayLooping();

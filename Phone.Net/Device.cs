@@ -145,8 +145,7 @@ namespace Phone.Net
         int GetCodecs(IntPtr iUser, ref Library.SP_Codec codec)
         {
             Logger.Log.Debug("iCodec = " + codec.iCodec + "; bEnabled = " + codec.Enabled + "; iPriority = " + codec.iPriority);
-            Codec d = new Codec(codec);
-            config.AddCodec(codec.iType, d);
+            config.AddCodec(codec.iType, new Codec(codec));
             return 0;
         }
 

@@ -227,12 +227,12 @@ namespace Phone.Net
 
             if (value.GetType() == typeof(String))
             {
-                byte[] muxer = new byte[defultGetStringLength];
+                byte[] buffer = new byte[defultGetStringLength];
                 // The engine receives the buffer capacity so it can bound what it writes.
-                exitt = SP_PhoneGetStateStr(pPhone, iState, muxer, muxer.Length);
+                exitt = SP_PhoneGetStateStr(pPhone, iState, buffer, buffer.Length);
                 if (exitt == SP_Result.SP_R_OK)
                 {
-                    value = EncodingString(muxer);
+                    value = EncodingString(buffer);
                 }
             }
 
@@ -295,11 +295,11 @@ namespace Phone.Net
 
             if (value.GetType() == typeof(String))
             {
-                byte[] muxer = new byte[defultGetStringLength];
-                exitt = SP_ProfileGetStateStr(pProfile, iState, muxer, muxer.Length);
+                byte[] buffer = new byte[defultGetStringLength];
+                exitt = SP_ProfileGetStateStr(pProfile, iState, buffer, buffer.Length);
                 if (exitt == SP_Result.SP_R_OK)
                 {
-                    value = EncodingString(muxer);
+                    value = EncodingString(buffer);
                 }
             }
             return exitt;
@@ -337,13 +337,13 @@ namespace Phone.Net
             }
             return SP_Result.SP_R_NOTIMPLEMENTED;
         }
-        public static SP_Result SessionGetState(IntPtr pProfile, SP_State iState, ref int value)
+        public static SP_Result SessionGetState(IntPtr pSession, SP_State iState, ref int value)
         {
             SP_Result exitt = SP_Result.SP_R_NOTIMPLEMENTED;
 
             if (value.GetType() == typeof(int))
             {
-                exitt = SP_SessionGetStateInt(pProfile, iState, ref value);
+                exitt = SP_SessionGetStateInt(pSession, iState, ref value);
             }
 
             return exitt;
@@ -351,29 +351,29 @@ namespace Phone.Net
         /// <summary>
         /// The value must be non-null. It is replaced only on SP_R_OK.
         /// </summary>
-        public static SP_Result SessionGetState(IntPtr pProfile, SP_State iState, ref string value)
+        public static SP_Result SessionGetState(IntPtr pSession, SP_State iState, ref string value)
         {
             SP_Result exitt = SP_Result.SP_R_NOTIMPLEMENTED;
 
             if (value.GetType() == typeof(String))
             {
-                byte[] muxer = new byte[defultGetStringLength];
-                exitt = SP_SessionGetStateStr(pProfile, iState, muxer, muxer.Length);
+                byte[] buffer = new byte[defultGetStringLength];
+                exitt = SP_SessionGetStateStr(pSession, iState, buffer, buffer.Length);
                 if (exitt == SP_Result.SP_R_OK)
                 {
-                    value = EncodingString(muxer);
+                    value = EncodingString(buffer);
                 }
             }
 
             return exitt;
         }
-        public static SP_Result SessionGetState(IntPtr pProfile, SP_State iState, ref IntPtr value)
+        public static SP_Result SessionGetState(IntPtr pSession, SP_State iState, ref IntPtr value)
         {
             SP_Result exitt = SP_Result.SP_R_NOTIMPLEMENTED;
 
             if (value.GetType() == typeof(IntPtr))
             {
-                exitt = SP_SessionGetStatePtr(pProfile, iState, ref value);
+                exitt = SP_SessionGetStatePtr(pSession, iState, ref value);
             }
 
             return exitt;
@@ -407,11 +407,11 @@ namespace Phone.Net
 
             if (value.GetType() == typeof(String))
             {
-                byte[] muxer = new byte[defultGetStringLength];
-                exitt = SP_PhoneGetDeviceStateStr(phone, iDevType, iIndex, iState, muxer, muxer.Length);
+                byte[] buffer = new byte[defultGetStringLength];
+                exitt = SP_PhoneGetDeviceStateStr(phone, iDevType, iIndex, iState, buffer, buffer.Length);
                 if (exitt == SP_Result.SP_R_OK)
                 {
-                    value = EncodingString(muxer);
+                    value = EncodingString(buffer);
                 }
             }
             return exitt;
@@ -476,11 +476,11 @@ namespace Phone.Net
 
             if (value.GetType() == typeof(String))
             {
-                byte[] muxer = new byte[defultGetStringLength];
-                exitt = exitt = SP_ChannelGetStateStr(pChannel, iState, muxer, muxer.Length);
+                byte[] buffer = new byte[defultGetStringLength];
+                exitt = SP_ChannelGetStateStr(pChannel, iState, buffer, buffer.Length);
                 if (exitt == SP_Result.SP_R_OK)
                 {
-                    value = EncodingString(muxer);
+                    value = EncodingString(buffer);
                 }
             }
             return exitt;

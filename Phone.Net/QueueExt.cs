@@ -102,7 +102,7 @@ namespace Phone.Net
 				// The deadline is measured with the performance counter in milliseconds; for
 				// example frq 10,000,000 and 25,000,000 ticks elapsed gives 2500 ms, so dt 3000
 				// leaves 500 ms to wait.
-				t = dt; Clock.QueryPerformanceFrequency(out frq);
+				Clock.QueryPerformanceFrequency(out frq);
 				Clock.QueryPerformanceCounter(out start);
 				// dt of zero or below means no wait at all; the queue is only checked once.
 				while (!disposed && (count == 0 && dt > 0d)) // если очередь пуста, то

@@ -126,12 +126,12 @@ namespace Phone.Net
             {
                 try
                 {
-                    string sip, display;
+                    string sip, domain;
 
                     NotifyStateUser(arg);
 
                     // When the remote URI cannot be parsed, the raw URI is used as the number.
-                    if (!Library.TryParseUri(arg.szRemoteUri, out sip, out display))
+                    if (!Library.TryParseUri(arg.szRemoteUri, out sip, out domain))
                     {
                         sip = arg.szRemoteUri;
                     }
@@ -218,9 +218,9 @@ namespace Phone.Net
         private void NotifyStateUser(Library.SP_ProfileBlfNotifyArgs arg)
         {
             // конвертируем sip в нормальный вид
-            string display;
+            string domain;
             string sip;
-            if (Library.TryParseUri(arg.szUri, out sip, out display))
+            if (Library.TryParseUri(arg.szUri, out sip, out domain))
             {
                 if (!String.IsNullOrEmpty(sip))
                 {
@@ -387,9 +387,9 @@ namespace Phone.Net
         public void DeleteContact(string uri, Library.SP_ProfileBlfStateArgs arg, bool resend)
         {
 
-            string display;
+            string domain;
             string sip;
-            if (Library.TryParseUri(uri, out sip, out display))
+            if (Library.TryParseUri(uri, out sip, out domain))
             {
                 if (!String.IsNullOrEmpty(sip))
                 {
