@@ -151,25 +151,25 @@ namespace Phone.Net
             try
             {
                 XmlDocument doc = new XmlDocument();
-                XmlNode le = doc.CreateNode(XmlNodeType.Element, "configuration", null);
+                XmlNode root = doc.CreateNode(XmlNodeType.Element, "configuration", null);
 
-                SetGlobalAtribute(config, doc, le);
+                SetGlobalAtribute(config, doc, root);
                 // With EnableSaveSipConfig off no Sip section is written, so the account details
                 // are absent on the next load.
                 if (config.EnableSaveSipConfig)
                 {
-                    SetSipAtribute(config, doc, le);
+                    SetSipAtribute(config, doc, root);
                 }
-                SetXMPPAtribute(config, doc, le);
-                SetDeviceAtribute(config, doc, le);
+                SetXMPPAtribute(config, doc, root);
+                SetDeviceAtribute(config, doc, root);
                 // Each collection writes its own section only when non-empty; an empty list leaves
                 // no element, and loading then keeps the defaults the Configuration already holds.
-                SetCodecAtribute(config, doc, le, config.AudioCodecs);
-                SetCodecAtribute(config, doc, le, config.VideoCodecs);
+                SetCodecAtribute(config, doc, root, config.AudioCodecs);
+                SetCodecAtribute(config, doc, root, config.VideoCodecs);
                 
-                SetProviders(config, doc, le);
+                SetProviders(config, doc, root);
 
-                doc.AppendChild(le);
+                doc.AppendChild(root);
                 doc.Save(fileName);
             }
             catch (Exception ex)
@@ -515,22 +515,22 @@ namespace Phone.Net
                 // assumed to share that channel type.
                 XmlNode Node = doc.CreateNode(XmlNodeType.Element, Convert.ToString(codecs[0].ChannelType), null);
 
-                for (int indexAudio = 0; indexAudio < codecs.Count; indexAudio++)
+                for (int indexCodec = 0; indexCodec < codecs.Count; indexCodec++)
                 {
-                    XmlNode NodeAudio = doc.CreateNode(XmlNodeType.Element, "codec", null);
+                    XmlNode NodeCodec = doc.CreateNode(XmlNodeType.Element, "codec", null);
                     XmlAttribute atribute = doc.CreateAttribute("CodecType");
-                    atribute.Value = Convert.ToString(codecs[indexAudio].CodecType);
-                    NodeAudio.Attributes.Append(atribute);
+                    atribute.Value = Convert.ToString(codecs[indexCodec].CodecType);
+                    NodeCodec.Attributes.Append(atribute);
                     atribute = doc.CreateAttribute("LongName");
-                    atribute.Value = Convert.ToString(codecs[indexAudio].LongName);
-                    NodeAudio.Attributes.Append(atribute);
+                    atribute.Value = codecs[indexCodec].LongName;
+                    NodeCodec.Attributes.Append(atribute);
                     atribute = doc.CreateAttribute("Enable");
-                    atribute.Value = Convert.ToString(codecs[indexAudio].Enable);
-                    NodeAudio.Attributes.Append(atribute);
+                    atribute.Value = Convert.ToString(codecs[indexCodec].Enable);
+                    NodeCodec.Attributes.Append(atribute);
                     atribute = doc.CreateAttribute("Priority");
-                    atribute.Value = Convert.ToString(codecs[indexAudio].Priority);
-                    NodeAudio.Attributes.Append(atribute);
-                    Node.AppendChild(NodeAudio);
+                    atribute.Value = Convert.ToString(codecs[indexCodec].Priority);
+                    NodeCodec.Attributes.Append(atribute);
+                    Node.AppendChild(NodeCodec);
                 }
                 root.AppendChild(Node);
             }
@@ -560,11 +560,6 @@ namespace Phone.Net
                         if (node != null)
                         {
                             name = node.Value;
-                        }
-                        node = xNodeProvider[p_index].Attributes["url"];
-                        if (node != null)
-                        {
-                            url = node.Value;
                         }
                         node = xNodeProvider[p_index].Attributes["url"];
                         if (node != null)

@@ -127,7 +127,7 @@ namespace Phone.Net
             //=  j  =============================================================================  j
             public void StartSave(string fileName)
             {
-                bool rePart = false;
+                bool startWritten = false;
 
                 this.fileName = fileName;
                 // A null or empty file name, or logging turned off, means no file is written and
@@ -142,16 +142,15 @@ namespace Phone.Net
                         {
                             if (file != null)
                             {
-                                string prNm = DateTime.Now.ToString(dateFormat) + ": Start program: version = " + programVersion;
-                                file.WriteLine(prNm);
+                                file.WriteLine(DateTime.Now.ToString(dateFormat) + ": Start program: version = " + programVersion);
                             }
                         }
-                        rePart = true;
+                        startWritten = true;
                     }
-                    catch { rePart = false; }
+                    catch { startWritten = false; }
                     // The save thread is started only if the start line could be written, so later
                     // writes are not retried against a file that cannot be opened.
-                    if (rePart)
+                    if (startWritten)
                     {
                         // System details are queued before the thread starts, so they follow
                         // straight after the start line.
