@@ -11,7 +11,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Settings, contacts and codec model (jobs 6, 7, 11, 12, 14, 16 and the BLF lists of Subscribe).
+    /// Settings, contacts and codec model, and the BLF lists of Subscribe.
     /// </summary>
     public class ModelTests : IDisposable
     {
