@@ -215,7 +215,7 @@ namespace CX300Phone
                 SendReport(buffer3);
             }
 
-            // PhoneWindow holds its refresh back 3 s (timerPerf2) after a call ends; timer_ then
+            // PhoneWindow holds its refresh back 3 s (usbTimerDelay) after a call ends; timer_ then
             // waits as long, so it does not redraw the idle state over "Call Ended".
             if (timer_ != null)
             {

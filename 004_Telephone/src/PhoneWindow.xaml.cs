@@ -51,7 +51,7 @@ namespace Telephone
         NotifyWindow notifyWindow;
         TrayIcon trayIcon;
         int lastTabIndex;
-        long timerPerf2;
+        long usbTimerDelay;
         SelectCall selectCall;
         bool transferEnable;
         System.Threading.Timer mainTimer;
@@ -106,7 +106,7 @@ namespace Telephone
         PixelFormat pf_bgra32 = PixelFormats.Bgra32;
         double buttonNormalWidth = 55.0;
         DateTime lastTimeInputKeyFromUSBPhone = DateTime.MinValue;
-        DateTime fpsTime = DateTime.MinValue;
+        DateTime hideConnectPanelTime = DateTime.MinValue;
 
         /// <summary>
         /// Call button padding in normal mode has 20 at the bottom, while full-screen mode uses 1
@@ -185,7 +185,7 @@ namespace Telephone
 
             delegateFillImage = new Phone.Net.Core.DelegateFillImage(Invoke_phoneCore_OnFillImage);
 
-            tubeState.State = default(UsbPhoneInterface.State);
+            tubeState.State = UsbPhoneInterface.State.Idle;
 
 
             Init();
@@ -235,7 +235,7 @@ namespace Telephone
             bool InitCompleace = true;
 
             string dataManager = "ManagerDataSource";
-            Object configManagerRes = null;
+            Object phoneCoreRes = null;
 
             if (configManager != null)
             {
@@ -259,10 +259,10 @@ namespace Telephone
 
                 dataManager = "PhoneCoreDataSource";
 
-                configManagerRes = App.Current.TryFindResource(dataManager);
-                if (configManagerRes != null && (configManagerRes is Core))
+                phoneCoreRes = App.Current.TryFindResource(dataManager);
+                if (phoneCoreRes != null && (phoneCoreRes is Core))
                 {
-                    phoneCore = (Core)configManagerRes;
+                    phoneCore = (Core)phoneCoreRes;
 
                     // The core and the config manager share one Configuration object, so settings
                     // edited through either are seen by both.
@@ -667,12 +667,12 @@ namespace Telephone
                         }
                     }
 
-                    // The connection panel auto-hides 10 s after fpsTime, which
+                    // The connection panel auto-hides 10 s after hideConnectPanelTime, which
                     // InvokeEventProfileStatus sets on every non-OK status.
-                    TimeSpan ts_fpsTime = timeUTC - fpsTime;
-                    if (ts_fpsTime.TotalSeconds >= 10)
+                    TimeSpan ts_hideConnectPanel = timeUTC - hideConnectPanelTime;
+                    if (ts_hideConnectPanel.TotalSeconds >= 10)
                     {
-                        fpsTime = timeUTC;
+                        hideConnectPanelTime = timeUTC;
                         enableStartHideConnectPanel = false;
                         panelConnectProgress.Visibility = Visibility.Collapsed;
                     }
@@ -709,12 +709,12 @@ namespace Telephone
                 {
                     try
                     {
-                        // The handset display is refreshed every 1 + timerPerf2 seconds. After a
-                        // call ends timerPerf2 is 3, so the next refresh comes 4 s after the
+                        // The handset display is refreshed every 1 + usbTimerDelay seconds. After a
+                        // call ends usbTimerDelay is 3, so the next refresh comes 4 s after the
                         // previous one and then the period drops back to 1 s.
-                        if (((timeUTC - timerUSB).TotalSeconds) >= (1 + timerPerf2))
+                        if (((timeUTC - timerUSB).TotalSeconds) >= (1 + usbTimerDelay))
                         {
-                            timerPerf2 = 0;
+                            usbTimerDelay = 0;
                             if (phoneCore.ActiveSession != null)
                             {
                                 tubeState.CallTime = timeUTC - phoneCore.ActiveSession.TimeStartUTC;
@@ -1782,7 +1782,7 @@ namespace Telephone
         /// This returns true only when all seven SIP fields are equal in both configurations, and
         /// false if any one of them differs. Callers test for false to detect a change.
         /// </summary>
-        bool IsChangeSipConfig(Configuration oldConfig, Configuration newConfig)
+        bool IsSameSipConfig(Configuration oldConfig, Configuration newConfig)
         {
             bool result = true;
             if (oldConfig.SipDisplayName != newConfig.SipDisplayName)
@@ -1868,10 +1868,10 @@ namespace Telephone
                 phoneCore.SetDevice();
                 phoneCore.SaveSmartQuality();
 
-                // IsChangeSipConfig returns true when nothing changed. A false result means at
+                // IsSameSipConfig returns true when nothing changed. A false result means at
                 // least one SIP field was edited, so the account is unregistered and registered
                 // again with the new values.
-                if (!IsChangeSipConfig(bufConfig, configManager.Config))//меняем регистрационное имя или пароль - перерегистрация на сервере
+                if (!IsSameSipConfig(bufConfig, configManager.Config))//меняем регистрационное имя или пароль - перерегистрация на сервере
                 {
                     phoneCore.UnLogin();
                     LoginSIP();
@@ -2556,7 +2556,7 @@ namespace Telephone
 
                         // This postpones the next periodic OnTimer by 3 s, so the handset keeps
                         // its call-ended state for a while before the idle refresh.
-                        timerPerf2 = 3;
+                        usbTimerDelay = 3;
                     }
                     tubeState.RemoteName = session.DisplayName;
                     tubeState.RemoteId = session.Number;
@@ -2602,10 +2602,10 @@ namespace Telephone
                 configManager.Config.SipDisplayName = access.Sip_DisplayName;
                 configManager.Config.SipDomain = access.Sip_Domain;
 
-                string _127_0_0_1 = ("127.0.0.1");
+                string loopback = "127.0.0.1";
                 // If provisioning returned the loopback address while the web URL is not loopback,
                 // the web URL is used for both proxy and registrar instead.
-                if (access.Web_url != _127_0_0_1 && configManager.Config.SipProxy == _127_0_0_1)
+                if (access.Web_url != loopback && configManager.Config.SipProxy == loopback)
                 {
                     configManager.Config.SipProxy = access.Web_url;
                     configManager.Config.SipServerRegistrar = access.Web_url;
@@ -2660,7 +2660,7 @@ namespace Telephone
                 }
             }
 
-            // Success hides the connection panel at once. Any other status stamps fpsTime, so
+            // Success hides the connection panel at once. Any other status stamps hideConnectPanelTime, so
             // DoWorkTimer hides the panel 10 s later.
             if (ProfileStatus == SP_ProfileStatus.SP_PS_REGISTERED)
             {
@@ -2668,7 +2668,7 @@ namespace Telephone
             }
             else
             {
-                fpsTime = DateTime.UtcNow;
+                hideConnectPanelTime = DateTime.UtcNow;
                 enableStartHideConnectPanel = true;
             }
 
@@ -2852,7 +2852,7 @@ namespace Telephone
                 return;
             }
 
-            bool isClose = true;
+            bool canClose = true;
 
             if (phoneCore != null)
             {
@@ -2862,7 +2862,7 @@ namespace Telephone
             }
 
 
-            if (isClose)
+            if (canClose)
             {
                 PhoneClose();
                 e.Cancel = false;
@@ -3431,7 +3431,7 @@ namespace Telephone
             double w = e.NewSize.Width;
             double h = e.NewSize.Height;
 
-            ScreenMode mode = (ScreenMode)screenModel.SMode;
+            ScreenMode mode = screenModel.SMode;
 
             if (mode != ScreenMode.FullScreen)
             {
@@ -3454,7 +3454,7 @@ namespace Telephone
                     {
                         if (pw + fm != w || ph + fm != h)
                         {
-                            comboBoxScreenMode.SelectedIndex = 0;
+                            comboBoxScreenMode.SelectedIndex = (int)ScreenMode.User;
                         }
                     }
                 }
@@ -3480,7 +3480,7 @@ namespace Telephone
             // Maximizing always selects index 1, which is FullScreen.
             if (WindowState == WindowState.Maximized)
             {
-                comboBoxScreenMode.SelectedIndex = 1;
+                comboBoxScreenMode.SelectedIndex = (int)ScreenMode.FullScreen;
             }
 
             if (WindowState == WindowState.Normal)
@@ -3684,7 +3684,7 @@ namespace Telephone
             // true the side panel is hidden on the way in and shown on the way out.
             if (WindowState == WindowState.Normal)
             {
-                comboBoxScreenMode.SelectedIndex = 1;
+                comboBoxScreenMode.SelectedIndex = (int)ScreenMode.FullScreen;
                 if (hideUserPanel)
                 {
                     IsViewControlPanel = false;
@@ -3959,7 +3959,6 @@ namespace Telephone
                 try
                 {
                     Uri uri_Skin = new Uri(startPath + "\\normal.xaml", System.UriKind.RelativeOrAbsolute);
-                    int a = Application.Current.Resources.MergedDictionaries.Count;
                     // The skin replaces the first merged dictionary, so index 0 must stay the skin
                     // dictionary. The XAML file is read from the current directory.
                     ResourceDictionary ss = Application.Current.Resources.MergedDictionaries[0];
@@ -4447,7 +4446,7 @@ namespace Telephone
                     character = "";
                     // For keys in this range of Key values the appended character is the last
                     // character of the key's name.
-                    if (74 <= (Int32)e.Key && (Int32)e.Key <= 83)
+                    if (System.Windows.Input.Key.NumPad0 <= e.Key && e.Key <= System.Windows.Input.Key.NumPad9)
                     {
                         if (s.Length > 1)
                         {
@@ -4572,7 +4571,7 @@ namespace Telephone
                 // Repeated calls with the same handle do nothing.
                 if (phoneCore.WindowVideoHandle != IntPtr.Zero)
                 {
-                    if ((IntPtr)phoneCore.WindowVideoHandle != WindowVideoHandle_Last)
+                    if (phoneCore.WindowVideoHandle != WindowVideoHandle_Last)
                     {
                         WindowVideoHandle_Last = phoneCore.WindowVideoHandle;
                         Logger.Log.Debug("SetVideoWindow window handle = " + phoneCore.WindowVideoHandle);
@@ -4686,7 +4685,7 @@ namespace Telephone
                 configManager.Config.MainWindowLocationY = (int)Top;
             }
 
-            ScreenMode mode = (ScreenMode)screenModel.SMode;
+            ScreenMode mode = screenModel.SMode;
 
             if (mode != ScreenMode.FullScreen)
             {
