@@ -21,9 +21,6 @@ namespace Telephone
         {
             InitializeComponent();
 
-            Version appVersion = Assembly.GetExecutingAssembly().GetName().Version;
-            string strAssemblyVersion = appVersion.ToString();
-
             this.labelProductName.Text = AssemblyProduct;
             this.labelVersion.Text = String.Format("Version {0}", AssemblyVersion);
             this.labelCopyright.Text = AssemblyCopyright;
@@ -78,9 +75,7 @@ namespace Telephone
         {
             get
             {
-                Version appVersion = Assembly.GetExecutingAssembly().GetName().Version;
-                string strAssemblyVersion = appVersion.ToString();
-                return strAssemblyVersion;
+                return Assembly.GetExecutingAssembly().GetName().Version.ToString();
             }
         }
 

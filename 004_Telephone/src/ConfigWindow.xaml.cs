@@ -40,20 +40,20 @@ namespace Telephone
             string strResourceName = "ManagerDataSource";
             if (null != Application.Current)
             {
-                object prod = Application.Current.TryFindResource(strResourceName);
-                if ((null != prod) && (prod is Phone.Net.Manager))
+                object resource = Application.Current.TryFindResource(strResourceName);
+                if ((null != resource) && (resource is Phone.Net.Manager))
                 {
-                    configManager = (Phone.Net.Manager)prod;
+                    configManager = (Phone.Net.Manager)resource;
                 }
             }
 
             strResourceName = "PhoneCoreDataSource";
             if (null != Application.Current)
             {
-                object prod = Application.Current.TryFindResource(strResourceName);
-                if ((null != prod) && (prod is Phone.Net.Core))
+                object resource = Application.Current.TryFindResource(strResourceName);
+                if ((null != resource) && (resource is Phone.Net.Core))
                 {
-                    phoneCore = (Phone.Net.Core)prod;
+                    phoneCore = (Phone.Net.Core)resource;
                 }
             }
 
@@ -513,8 +513,8 @@ namespace Telephone
         private void buttonStd_Click(object sender, RoutedEventArgs e)
         {
             // The reset runs only when the user answers Yes.
-            MessageBoxResult clb = MessageBox.Show("You want reset parameters to default?", "Question", MessageBoxButton.YesNo, MessageBoxImage.Question);
-            if (MessageBoxResult.Yes == clb)
+            MessageBoxResult result = MessageBox.Show("You want reset parameters to default?", "Question", MessageBoxButton.YesNo, MessageBoxImage.Question);
+            if (MessageBoxResult.Yes == result)
             {
                 // Controls showing the configuration are refreshed only when LoadStd reports
                 // success. Devices are enumerated again, the password boxes are refilled because

@@ -197,7 +197,6 @@ namespace Telephone
             
             if(Call != null)
             {
-                phone.EnableVideoSend = false;
                 if (Call.Answered())
                 {                                                            
                     // This must be set before Close() below, because Window_Closing terminates any

@@ -98,7 +98,7 @@ namespace Telephone
         /// <summary>
         /// Both video presets are replaced in the constructor, so the values here are never used.
         /// </summary>
-        private Rect sizeCompactVideo = new Rect(minwidth, 320);
+        private Rect sizeCompactVideo = new Rect(minwidth, minHeight);
         private Rect sizeCompactVideoWithButton = new Rect(minwidth, 490);
         /// <summary>
         /// конструктор
@@ -212,12 +212,10 @@ namespace Telephone
         {
             try
             {
-                IntPtr desktopWnd = IntPtr.Zero;
-                desktopWnd = (new System.Windows.Interop.WindowInteropHelper(window)).Handle;
+                IntPtr windowHandle = IntPtr.Zero;
+                windowHandle = (new System.Windows.Interop.WindowInteropHelper(window)).Handle;
 
-                PresentationSource source1 = System.Windows.Interop.HwndSource.FromHwnd(desktopWnd);
-
-                using (System.Drawing.Graphics formGraphics = System.Drawing.Graphics.FromHwnd(desktopWnd))
+                using (System.Drawing.Graphics formGraphics = System.Drawing.Graphics.FromHwnd(windowHandle))
                 {
                     DesktopDpiX = formGraphics.DpiX;
                     DesktopDpiY = formGraphics.DpiY;
@@ -239,9 +237,9 @@ namespace Telephone
         {
             WindowState state = WindowState.Normal;
             Screen currentScreen;
-            IntPtr desktopWnd = IntPtr.Zero;
-            desktopWnd = (new System.Windows.Interop.WindowInteropHelper(window)).Handle;
-            currentScreen = Screen.FromHandle(desktopWnd);
+            IntPtr windowHandle = IntPtr.Zero;
+            windowHandle = (new System.Windows.Interop.WindowInteropHelper(window)).Handle;
+            currentScreen = Screen.FromHandle(windowHandle);
             Screen mainScreen = Screen.PrimaryScreen;
             // lastMode must be taken before mode is overwritten, because every branch below tests
             // it.
@@ -404,31 +402,31 @@ namespace Telephone
         {
             m = ScreenMode.User;
             bool b = false;
-            // w is the height tolerance and dx is the width tolerance.
-            double w = 10;
+            // dy is the height tolerance and dx is the width tolerance.
+            double dy = 10;
             double dx = 20;
             // Checks run in this order and the first match wins. With presets 242x320, 640x320,
             // 872.2x490 and 242x490 the tolerance ranges do not overlap. FullScreen is never
             // reported. With no match the result is false and User.
-            if ((InInterval(sizeCompact.Width, width, dx)) && (InInterval(sizeCompact.Height, height, w)))
+            if ((InInterval(sizeCompact.Width, width, dx)) && (InInterval(sizeCompact.Height, height, dy)))
             {
                 b = true;
                 m = ScreenMode.Compact;
             }
             else
-                if ((InInterval(sizeCompactVideo.Width, width, dx)) && (InInterval(sizeCompactVideo.Height, height, w)))
+                if ((InInterval(sizeCompactVideo.Width, width, dx)) && (InInterval(sizeCompactVideo.Height, height, dy)))
                 {
                     b = true;
                     m = ScreenMode.CompactVideo;
                 }
                 else
-                    if ((InInterval(sizeCompactVideoWithButton.Width, width, dx)) && (InInterval(sizeCompactVideoWithButton.Height, height, w)))
+                    if ((InInterval(sizeCompactVideoWithButton.Width, width, dx)) && (InInterval(sizeCompactVideoWithButton.Height, height, dy)))
                     {
                         b = true;
                         m = ScreenMode.CompactVideoWithButton;
                     }
                     else
-                        if ((InInterval(sizeCompactWithButton.Width, width, dx)) && (InInterval(sizeCompactWithButton.Height, height, w)))
+                        if ((InInterval(sizeCompactWithButton.Width, width, dx)) && (InInterval(sizeCompactWithButton.Height, height, dy)))
                         {
                             b = true;
                             m = ScreenMode.CompactWithButton;

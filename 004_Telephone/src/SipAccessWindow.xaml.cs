@@ -59,7 +59,6 @@ namespace Telephone
                 cbConnectAutomat.Foreground = Brushes.White;
                 labelLogin.Foreground = Brushes.White;
                 labelPassword.Foreground = Brushes.White;
-                cbConnectAutomat.Foreground = Brushes.White;
 
                 this.Background = Brushes.Transparent;
                 VistaGlass.ExtendGlass(this, -1, -1, -1, -1);
@@ -72,7 +71,6 @@ namespace Telephone
                 cbConnectAutomat.Foreground = Brushes.Black;
                 labelLogin.Foreground = Brushes.Black;
                 labelPassword.Foreground = Brushes.Black;
-                cbConnectAutomat.Foreground = Brushes.Black;
             }
         }
 
