@@ -27,10 +27,10 @@ namespace Tests
             try { Directory.Delete(dir, true); } catch { }
         }
 
-        // The shipped data files sit in 004_Telephone beside this tests folder.
+        // The shipped data files sit in Telephone beside this tests folder.
         static string Shipped(string name, [CallerFilePath] string source = "")
         {
-            return Path.Combine(Path.GetDirectoryName(source), "..", "004_Telephone", name);
+            return Path.Combine(Path.GetDirectoryName(source), "..", "Telephone", name);
         }
 
         UserManager NewUserManager()
